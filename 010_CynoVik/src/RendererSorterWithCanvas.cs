@@ -1,0 +1,136 @@
+using UnityEngine;
+using UnityEngine.UI;
+using UnityEngine.SceneManagement;
+using UnityEngine.EventSystems;
+
+
+namespace CynoVik
+{
+    /// <summary>
+    /// Keeps the attached Renderer's sorting layer and order equal to those of the nearest parent
+    /// Canvas, unless _overrideSorting is set. The registry tells it when that Canvas's sorting
+    /// changes.
+    /// </summary>
+    public class RendererSorterWithCanvas : UIBehaviour, ICanvasSortingCallback
+    {
+        [SerializeField]
+        private bool _overrideSorting;
+
+        [SerializeField]
+        [SortingLayer]
+        private int _sortingLayer;
+
+        [SerializeField]
+        private int _sortingOrder;
+
+        private Canvas _canvas;
+        private bool _isCanvasDirty = true;
+        private Renderer _renderer;
+
+        private void UpdateSortingLayer()
+        {
+            // When disabled, both serialized fields are reset to 0, so any override values are
+            // lost and the renderer falls back to layer 0, order 0.
+            if (!enabled)
+            {
+                _sortingLayer = 0;
+                _sortingOrder = 0;
+            }
+            else if (!_overrideSorting && canvas)
+            {
+                // Values are copied into the serialized fields so the renderer update below uses
+                // one path for both copied and override values.
+                _sortingLayer = canvas.sortingLayerID;
+                _sortingOrder = canvas.sortingOrder;
+            }
+
+            // Without a Renderer only the fields change.
+            if (psr)
+            {
+                psr.sortingLayerID = _sortingLayer;
+                psr.sortingOrder = _sortingOrder;
+            }
+        }
+
+        Canvas canvas
+        {
+            get
+            {
+                if (_isCanvasDirty)
+                {
+                    _canvas = GetComponentInParent<Canvas>();
+                }
+
+                return _canvas;
+            }
+        }
+
+        void SetCanvasDirty()
+        {
+            _isCanvasDirty = true;
+        }
+
+        protected override void OnEnable()
+        {
+            // Register first removes any earlier entry, so enabling again never adds a duplicate.
+            // A null canvas leaves the component unregistered.
+            UISortingLayerManager.Register(canvas, this);
+            UpdateSortingLayer();
+        }
+
+        protected override void OnDisable()
+        {
+            UISortingLayerManager.Unregister(this);
+            UpdateSortingLayer();
+        }
+
+        public void OnParentCanvasSortingChanged()
+        {
+            UpdateSortingLayer();
+        }
+
+        protected override void OnCanvasHierarchyChanged()
+        {
+            base.OnCanvasHierarchyChanged();
+
+            // Re-registration is handled on parent change, so this only refreshes values while
+            // enabled.
+            if (!enabled)
+            {
+                return;
+            }
+
+            UpdateSortingLayer();
+        }
+
+        protected override void OnTransformParentChanged()
+        {
+            base.OnTransformParentChanged();
+
+            // The canvas must be marked dirty before it is read, so the lookup walks the new
+            // parent chain instead of returning the old Canvas.
+            SetCanvasDirty();
+            UISortingLayerManager.Unregister(this);
+
+            if (canvas != null)
+            {
+                UISortingLayerManager.Register(canvas, this);
+            }
+
+            UpdateSortingLayer();
+        }
+
+        Renderer psr
+        {
+            get
+            {
+                if (_renderer == null)
+                {
+                    _renderer = GetComponent<Renderer>();
+                }
+
+                return _renderer;
+            }
+        }
+    }
+}
