@@ -1,0 +1,78 @@
+using System.Collections.Generic;
+using MS.Task;
+using UnityEngine;
+using UnityEngine.StandIn;
+using Xunit;
+
+namespace Tests
+{
+    public class MSTaskTests : EngineTest
+    {
+        static void Settle(Promise promise)
+        {
+            Assert.True(Host.RunUntil(() => promise.state != Promise.State.Pending, 200, 0.1f));
+        }
+
+        [Fact]
+        public void ChainsSettleOverFramesWithTheirResults()
+        {
+            var chain = Promise.Resolve(1)
+                .Then(v => (int)v + 1)
+                .Then(v => Promise.WaitSeconds(0.5f).Then(_ => (int)v * 10));
+            var all = Promise.All(new Promise.PromiseTask[] { () => Promise.WaitSeconds(0.3f).Then(_ => "slow"), () => Promise.Resolve("fast") });
+            Assert.Equal(Promise.State.Pending, chain.state);
+
+            Settle(chain);
+            Settle(all);
+
+            Assert.Equal(20, chain.result);
+            Assert.True(Time.time >= 0.5f);
+            Assert.Equal(new object[] { "slow", "fast" }, (object[])all.result);
+        }
+
+        [Fact]
+        public void APromiseResolvedWithAPromiseAdoptsItsOutcome()
+        {
+            Promise.PromiseResolver inner = null;
+            var adopting = new Promise(resolver => resolver.Resolve(new Promise(r => inner = r)));
+            Host.RunFrames(3);
+            Assert.Equal(Promise.State.Pending, adopting.state);
+
+            inner.Reject("inner failed");
+            var caught = adopting.Catch(err => "caught " + err);
+            Settle(caught);
+
+            Assert.Equal(Promise.State.Rejected, adopting.state);
+            Assert.Equal("caught inner failed", caught.result);
+        }
+
+        [Fact]
+        public void ARejectionWithNoHandlerIsLoggedAsAnError()
+        {
+            var rejected = Promise.Reject("nobody listens");
+            Host.RunFrames(2);
+
+            Assert.Equal(Promise.State.Rejected, rejected.state);
+            Assert.Contains("Error: Missing Catch for error:nobody listens", logs);
+        }
+
+        [Fact]
+        public void ThenWithAWeightMergesTheParentsAndTheReturnedPromisesProgress()
+        {
+            Promise.PromiseResolver parent = null;
+            var progress = new List<int>();
+            var chain = new Promise(r => parent = r).Then(_ => Promise.WaitSeconds(1), 100).OnProgress(progress.Add);
+
+            parent.UpdateProgress(60);
+            parent.Resolve(null);
+            Settle(chain);
+
+            Assert.Equal(new[] { 30, 50 }, progress.GetRange(0, 2));
+            Assert.Equal(100, progress[progress.Count - 1]);
+            for (int i = 1; i < progress.Count; i++)
+            {
+                Assert.True(progress[i] > progress[i - 1]);
+            }
+        }
+    }
+}

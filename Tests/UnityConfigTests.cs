@@ -1,0 +1,79 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using UnityConfig;
+using Xunit;
+
+namespace Tests
+{
+    public class UnityConfigTests : EngineTest
+    {
+        const string Yaml = @"
+flavorDimensions: [store, mode]
+defaultFlavor:
+  properties:
+    name: ""{appName}""
+    host: api
+    label: ""{flavor.properties.name}-{flavor.variantNames[1]}""
+    features: {ads: on}
+    channels: [web]
+flavors:
+  - variantNames: [google, null]
+    properties: {host: play, channels: [play]}
+  - variantNames: [null, debug]
+    properties: {host: dev, features: {logs: on}}
+  - variantNames: [google, debug]
+    properties: {host: google-dev}
+";
+
+        static BaseFlavoredConfig Load(string yaml, Dictionary<string, string> env = null)
+        {
+            var path = Path.GetTempFileName();
+            File.WriteAllText(path, yaml);
+            try
+            {
+                return FlavorUtil.LoadFlavoredConfig<BaseFlavoredConfig>(path, env);
+            }
+            finally
+            {
+                File.Delete(path);
+            }
+        }
+
+        [Fact]
+        public void FlavoredConfigIsLoadedWithEnvAndReadForTheChosenVariants()
+        {
+            var config = Load(Yaml, new Dictionary<string, string> { { "appName", "Demo" } });
+
+            Assert.Equal(new[] { "google" }, config.GetVariants("store"));
+            Assert.Equal(new[] { "debug" }, config.GetVariants("mode"));
+            var reader = config.GetFlavorReader(new[] { "google", "debug" });
+            Assert.Equal("Demo-debug", reader.GetProperty<string>("label"));
+            Assert.Equal("googleDebug", reader.camelCaseVariantName);
+            Assert.Null(reader.GetProperty<string>("missing"));
+            Assert.Contains("Warning: Unexist key:missing", logs);
+        }
+
+        [Fact]
+        public void MoreSpecificFlavorsWinWhileMapsMergeAndListsAppend()
+        {
+            var properties = Load(Yaml).GetFlavorReader(new[] { "google", "debug" }).GetAllProperties();
+
+            Assert.Equal("google-dev", properties["host"]);
+            var features = (Dictionary<object, object>)properties["features"];
+            Assert.Equal("on", features["logs"]);
+            Assert.Equal("on", features["ads"]);
+            Assert.Equal(new List<object> { "play", "web" }, properties["channels"]);
+            Assert.Equal("play", Load(Yaml).GetFlavorReader(new[] { "google", "release" }).GetProperty<string>("host"));
+        }
+
+        [Fact]
+        public void AKeyThatIsAMapInOneFlavorAndTextInAnotherFailsTheMerge()
+        {
+            var config = Load(Yaml.Replace("{host: play,", "{features: plain, host: play,"));
+
+            var error = Assert.Throws<Exception>(() => config.GetFlavorReader(new[] { "google", "release" }));
+            Assert.Equal("Type mismatch, merger failed!", error.Message);
+        }
+    }
+}
