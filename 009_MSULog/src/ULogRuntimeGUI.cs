@@ -31,9 +31,6 @@ namespace MS.ULog
 
         [SerializeField] private Styles _style;
         [SerializeField] private GUISkin _guiSkin;
-        /// <summary>
-        /// Awake sets ULogCache.keepErrorLog to true directly and never reads this field.
-        /// </summary>
         [SerializeField] private bool _keepErrorInCache = true;
         [SerializeField] private bool _printFPS = false;
         [SerializeField] private bool _disableUIEventSystemWhenOpen = true;
@@ -79,7 +76,7 @@ namespace MS.ULog
         void Awake()
         {
             ULogCache.Enable = true;
-            ULogCache.keepErrorLog = true;
+            ULogCache.keepErrorLog = _keepErrorInCache;
             DontDestroyOnLoad(gameObject);
 
             // Computed before the first frame; later screen size changes are not picked up here.

@@ -29,6 +29,12 @@ namespace UnityEngine
 
         public static bool isPlaying { get { return true; } }
         public static RuntimePlatform platform { get { return RuntimePlatform.LinuxPlayer; } }
+
+        /// <summary>Under the temporary folder, laid out as Unity lays it out under the user's config folder.</summary>
+        public static string persistentDataPath
+        {
+            get { return Path.Combine(Path.GetTempPath(), "unity3d", "DefaultCompany", "Games"); }
+        }
     }
 
     public static class Time

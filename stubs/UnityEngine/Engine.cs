@@ -50,6 +50,9 @@ namespace UnityEngine.StandIn
             {
                 method.Invoke(b, BindingFlags.DoNotWrapExceptions, null, null, null);
             }
+            catch (ExitGUIException)
+            {
+            }
             catch (Exception e)
             {
                 Debug.LogException(e);

@@ -1,7 +1,8 @@
 // The host API of the engine stand-in: what the Unity player and editor do around the packages.
 // Used by Examples and Tests, never by package code.
 using System;
-using UnityEngine.StandIn;
+using System.Collections.Generic;
+using System.Linq;
 
 namespace UnityEngine.StandIn
 {
@@ -32,14 +33,26 @@ namespace UnityEngine.StandIn
             Engine.behaviours.Clear();
             Coroutine.running.Clear();
             Time.time = 0;
+            Input.keysDown.Clear();
+            pendingKeys.Clear();
+            mouseHeld = Input.mouseHeld = Input.mouseDown = false;
+            Imgui.clickName = null;
+            Imgui.drawn.Clear();
+            Imgui.scrollContent.Clear();
+            SetScreenSize(854, 480);
             PlayerPrefs.values.Clear();
             Resources.loaded.Clear();
         }
 
-        /// <summary>One frame: Start for new scripts, Update, coroutines, then the destructions asked for.</summary>
+        /// <summary>One frame: Start for new scripts, Update, coroutines, the OnGUI passes, then the
+        /// destructions asked for. The keys and mouse given before it are this frame's input.</summary>
         public static void Frame(float delta = DefaultDelta)
         {
             Time.time += delta;
+            Input.keysDown.UnionWith(pendingKeys);
+            pendingKeys.Clear();
+            Input.mouseDown = mouseHeld && !Input.mouseHeld;
+            Input.mouseHeld = mouseHeld;
             foreach (var b in Engine.behaviours.ToArray())
             {
                 if (b.running && !b.started)
@@ -56,7 +69,53 @@ namespace UnityEngine.StandIn
                 }
             }
             Coroutine.ResumeAll();
-            Engine.FlushDestroy();
+            try
+            {
+                Imgui.RunPasses(Engine.behaviours.Where(b => Engine.HasMessage(b, "OnGUI")).ToList());
+            }
+            finally
+            {
+                Engine.FlushDestroy();
+                Input.keysDown.Clear();
+            }
+        }
+
+        static readonly HashSet<KeyCode> pendingKeys = new HashSet<KeyCode>();
+        static bool mouseHeld;
+
+        /// <summary>The key goes down in the next frame.</summary>
+        public static void PressKey(KeyCode key)
+        {
+            pendingKeys.Add(key);
+        }
+
+        /// <summary>From the next frame the mouse is at the position (pixels, origin bottom left), its
+        /// left button held or not; GetMouseButtonDown is true in the frame the button goes down.</summary>
+        public static void Mouse(Vector2 position, bool leftButtonHeld)
+        {
+            Input.mousePosition = position;
+            mouseHeld = leftButtonHeld;
+        }
+
+        public static void SetScreenSize(int width, int height)
+        {
+            Screen.width = width;
+            Screen.height = height;
+        }
+
+        /// <summary>Clicks, in the next frame's OnGUI, the button or toggle showing this text or texture
+        /// name; which picks one where several show it (0 for the first drawn). Frame throws when none
+        /// was drawn.</summary>
+        public static void Click(string textOrTextureName, int which = 0)
+        {
+            Imgui.clickName = textOrTextureName;
+            Imgui.clickWhich = which;
+        }
+
+        /// <summary>The IMGUI controls drawn in the last frame, in drawing order.</summary>
+        public static IReadOnlyList<GuiControl> DrawnControls
+        {
+            get { return Imgui.drawn; }
         }
 
         public static void RunFrames(int count, float delta = DefaultDelta)

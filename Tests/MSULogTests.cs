@@ -1,0 +1,182 @@
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Reflection;
+using MS.ULog;
+using UnityEngine;
+using UnityEngine.EventSystems;
+using UnityEngine.StandIn;
+using Xunit;
+
+namespace Tests
+{
+    public class MSULogTests : EngineTest
+    {
+        [Fact]
+        public void LoggersFollowTheConfigAndFallBackToThePackagedDefault()
+        {
+            typeof(ULogSystem).GetField("_config", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, null);
+            ULogSystem.GetLogger("Fallback.Early").Log("early");
+            Assert.Equal(new[] { "Warning: Reload config failed : ULogSystemConfig", "Warning: No ULogSystemConfig found! Use Default Instead", "Log: ULogSystem.LoadConfig = ULogSystemConfigDefault", "Log: early" }, logs.Skip(logs.Count - 4));
+
+            ULogSystem.Initialize("ULogTestConfig");
+            logs.Clear();
+            ULogSystem.GetLogger("Game.Hero").Log("moves");
+            ULogSystem.GetLogger("Tool.Other").Log("hidden");
+            ULogSystem.GetLogger("Tool.Other").Warn("shown");
+            ULogSystem.GetLogger("Tool.Other").Error("off: no error section");
+
+            Assert.Equal(new[] { "Log: Game.Hero|moves", "Warning: Tool.Other|shown" }, logs);
+        }
+
+        [Fact]
+        public void TheConsoleCachesLogsInOrderAndSavesThemAsText()
+        {
+            new GameObject("Console").AddComponent<ULogRuntimeGUI>();
+            ULogCache.Clear();
+            Debug.Log("one");
+            Debug.LogWarning("two");
+            Debug.LogError("three");
+
+            Assert.Equal(new[] { "one", "two", "three" }, Enumerable.Range(0, ULogCache.Count).Select(ULogCache.GetCondition));
+            Assert.Equal(LogType.Warning, ULogCache.GetLogType(1));
+            var text = File.ReadAllText(ULogCache.SaveToFile());
+            Assert.StartsWith("[Log]\none\n", text.Replace("\r", ""));
+            Assert.Contains("[Error]\nthree\n", text.Replace("\r", ""));
+        }
+
+        static ULogRuntimeGUI Console()
+        {
+            var gui = new GameObject("Console").AddComponent<ULogRuntimeGUI>();
+            var style = new ULogRuntimeGUI.Styles { iconInfo = Texture("info"), iconWarn = Texture("warn"), iconError = Texture("error"), imageClose = Texture("close") };
+            typeof(ULogRuntimeGUI).GetField("_style", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(gui, style);
+            typeof(ULogRuntimeGUI).GetField("_guiSkin", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(gui, ScriptableObject.CreateInstance<GUISkin>());
+            ULogCache.Clear();
+            return gui;
+        }
+
+        static Texture2D Texture(string name)
+        {
+            return new Texture2D(1, 1) { name = name };
+        }
+
+        static List<string> Drawn(string kind)
+        {
+            return Host.DrawnControls.Where(c => c.kind.StartsWith(kind)).Select(c => c.name.Split('\n')[0]).ToList();
+        }
+
+        [Fact]
+        public void TheInGameConsoleOpensFiltersShowsDetailsClearsAndCloses()
+        {
+            var eventSystem = new GameObject("EventSystem").AddComponent<EventSystem>();
+            Console();
+            Debug.LogWarning("careful");
+            Host.Frame();
+            Assert.Equal(Color.yellow.ToString(), Host.DrawnControls.Single(c => c.name == "Console").color.ToString());
+            Debug.LogError("broken");
+
+            Host.Click("Console");
+            Host.RunFrames(2);
+            Assert.False(eventSystem.enabled);
+            Assert.Equal(new[] { "Clear", "close", "careful", "broken" }, Drawn("Button"));
+
+            Host.Click("warn");
+            Host.RunFrames(2);
+            Assert.Equal(new[] { "Clear", "close", "broken" }, Drawn("Button"));
+
+            Host.Click("broken");
+            Host.RunFrames(2);
+            Assert.Equal(new[] { "broken" }, Drawn("Label"));
+            Host.Click("close", 1);
+            Host.RunFrames(2);
+            Assert.Empty(Drawn("Label"));
+
+            Host.PressKey(KeyCode.A);
+            Host.Frame();
+            Host.Click("Clear");
+            Host.RunFrames(2);
+            Assert.Equal(0, ULogCache.Count);
+
+            Host.Click("close");
+            Host.Frame();
+            Assert.Equal(new[] { "Console" }, Drawn("Button"));
+            Assert.True(eventSystem.enabled);
+        }
+
+        [Fact]
+        public void ClassesMatchPatternsOfGroupsAtOrAboveTheDebugLevel()
+        {
+            var config = new ULogSystem.DebugLevelConfig
+            {
+                debugLevel = 2,
+                classes = new List<ULogSystem.ClassPatterns>
+                {
+                    new ULogSystem.ClassPatterns { level = 1, patterns = new[] { "Low.*" } },
+                    new ULogSystem.ClassPatterns { level = 3, patterns = new[] { "Game.UI.*", "Net.Client" } },
+                },
+            };
+
+            Assert.True(config.IsEnable("Game.UI.Page"));
+            Assert.True(config.IsEnable("Net.Client"));
+            Assert.False(config.IsEnable("Net.Server"));
+            Assert.False(config.IsEnable("Low.Level"));
+        }
+
+        [Fact]
+        public void TheOutputFormatDropsUnknownAndTrailingPercents()
+        {
+            var logger = ULogSystem.GetLogger("Format.Check");
+            logger.isLogEnable = true;
+            logger.outputFormat = "<%c>%x %m 100%%!%";
+
+            logger.Log("hi %d");
+
+            Assert.Equal("Log: <Format.Check> hi %d 100!", logs.Last());
+        }
+
+        [Fact]
+        public void PastTheCapTheOldestEntryGoesUnlessKeepErrorLogSkipsLeadingErrors()
+        {
+            try
+            {
+                ULogCache.Enable = true;
+                foreach (var keep in new[] { false, true })
+                {
+                    ULogCache.Clear();
+                    ULogCache.keepErrorLog = keep;
+                    Debug.LogError("first error");
+                    Debug.LogException(new System.Exception("second"));
+                    for (int i = 0; i < 501; i++)
+                    {
+                        Debug.Log("log " + i);
+                    }
+
+                    Assert.Equal(501, ULogCache.Count);
+                    var first = Enumerable.Range(0, 3).Select(ULogCache.GetCondition).ToArray();
+                    Assert.Equal(keep ? new[] { "first error", "Exception: second", "log 2" } : new[] { "log 0", "log 1", "log 2" }, first);
+                }
+            }
+            finally
+            {
+                ULogCache.Enable = false;
+            }
+        }
+
+        [Fact]
+        public void TheErrorTabAlsoFiltersAssertsAndExceptions()
+        {
+            Console();
+            Debug.LogException(new System.Exception("thrown"));
+            Debug.Log("plain");
+            Host.Click("Console");
+            Host.RunFrames(2);
+            Assert.Contains("Exception: thrown", Drawn("Button"));
+
+            Host.Click("error");
+            Host.RunFrames(2);
+
+            Assert.DoesNotContain("Exception: thrown", Drawn("Button"));
+            Assert.Contains("plain", Drawn("Button"));
+        }
+    }
+}
