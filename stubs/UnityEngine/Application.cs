@@ -14,6 +14,15 @@ namespace UnityEngine
         LinuxPlayer = 13,
     }
 
+    public enum SystemLanguage
+    {
+        Afrikaans, Arabic, Basque, Belarusian, Bulgarian, Catalan, Chinese, Czech, Danish, Dutch, English,
+        Estonian, Faroese, Finnish, French, German, Greek, Hebrew, Hungarian, Icelandic, Indonesian, Italian,
+        Japanese, Korean, Latvian, Lithuanian, Norwegian, Polish, Portuguese, Romanian, Russian, SerboCroatian,
+        Slovak, Slovenian, Spanish, Swedish, Thai, Turkish, Ukrainian, Vietnamese, ChineseSimplified,
+        ChineseTraditional, Unknown,
+    }
+
     public static class Application
     {
         public delegate void LogCallback(string condition, string stackTrace, LogType type);
@@ -30,10 +39,38 @@ namespace UnityEngine
         public static bool isPlaying { get { return true; } }
         public static RuntimePlatform platform { get { return RuntimePlatform.LinuxPlayer; } }
 
+        /// <summary>Unity's defaults for a project named Games.</summary>
+        public static string productName { get { return "Games"; } }
+        public static string identifier { get { return "com.DefaultCompany.Games"; } }
+
+        /// <summary>The language of the machine's culture; English where the culture names none.</summary>
+        public static SystemLanguage systemLanguage
+        {
+            get
+            {
+                var culture = CultureInfo.CurrentUICulture;
+                while (!culture.IsNeutralCulture && !Equals(culture, CultureInfo.InvariantCulture))
+                {
+                    culture = culture.Parent;
+                }
+                if (Equals(culture, CultureInfo.InvariantCulture))
+                {
+                    return SystemLanguage.English;
+                }
+                return Enum.TryParse(culture.EnglishName.Split(' ')[0], out SystemLanguage language) ? language : SystemLanguage.Unknown;
+            }
+        }
+
+        /// <summary>No browser or store is here: the URL is printed.</summary>
+        public static void OpenURL(string url)
+        {
+            Console.WriteLine("Application.OpenURL: " + url);
+        }
+
         /// <summary>Under the temporary folder, laid out as Unity lays it out under the user's config folder.</summary>
         public static string persistentDataPath
         {
-            get { return Path.Combine(Path.GetTempPath(), "unity3d", "DefaultCompany", "Games"); }
+            get { return Path.Combine(Path.GetTempPath(), "unity3d", "DefaultCompany", productName); }
         }
     }
 

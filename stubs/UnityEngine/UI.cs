@@ -1,0 +1,12 @@
+// Stand-in for the Unity engine: UnityEngine.UI, the components of Unity's UI that the packages
+// use. Nothing is drawn; a Button is pressed by invoking its onClick. Not Unity's code.
+using UnityEngine.Events;
+using UnityEngine.EventSystems;
+
+namespace UnityEngine.UI
+{
+    public class Button : UIBehaviour
+    {
+        public UnityEvent onClick { get; } = new UnityEvent();
+    }
+}
