@@ -242,7 +242,7 @@ namespace XUI
         {
             // True once initialization has resolved or failed; false both before Start and while
             // it is still running.
-            get { return _initializePromise != null && _initializePromise.state != PromiseState.Pending; }
+            get { return _initializePromise != null && _initializePromise.state != Promise.State.Pending; }
         }
 
         void _BuildPages()

@@ -9,4 +9,9 @@ namespace UnityEngine.UI
     {
         public UnityEvent onClick { get; } = new UnityEvent();
     }
+
+    /// <summary>Routes the stand-in's (absent) pointer input to the graphics of its canvas.</summary>
+    public class GraphicRaycaster : UIBehaviour
+    {
+    }
 }

@@ -40,6 +40,7 @@ namespace UnityEngine.StandIn
             Imgui.drawn.Clear();
             Imgui.scrollContent.Clear();
             SetScreenSize(854, 480);
+            LayerMask.SetBuiltInNames();
             PlayerPrefs.values.Clear();
             Resources.loaded.Clear();
         }
@@ -95,6 +96,12 @@ namespace UnityEngine.StandIn
         {
             Input.mousePosition = position;
             mouseHeld = leftButtonHeld;
+        }
+
+        /// <summary>Names a user layer (8 to 31) of the project, as its tag manager would.</summary>
+        public static void SetLayerName(int layer, string name)
+        {
+            LayerMask.names[layer] = name;
         }
 
         public static void SetScreenSize(int width, int height)

@@ -1,0 +1,121 @@
+// Stand-in for the Unity engine: Canvas, Camera and the renderers. They hold the values that the
+// packages set and read (sorting, render mode, camera depth); nothing is rendered. Not Unity's code.
+using System.Collections.Generic;
+using UnityEngine.StandIn;
+
+namespace UnityEngine
+{
+    public enum RenderMode
+    {
+        ScreenSpaceOverlay = 0,
+        ScreenSpaceCamera = 1,
+        WorldSpace = 2,
+    }
+
+    /// <summary>
+    /// As in Unity, a nested canvas that does not override sorting takes its sorting layer and order
+    /// from the canvas above it, and every nested canvas takes the render mode and camera of its root.
+    /// </summary>
+    public class Canvas : Behaviour
+    {
+        [field: SerializeField] public bool overrideSorting { get; set; }
+        [SerializeField] int _sortingLayerID;
+        [SerializeField] int _sortingOrder;
+        [SerializeField] RenderMode _renderMode;
+        [SerializeField] Camera _worldCamera;
+
+        Canvas parentCanvas
+        {
+            get { return transform.parent == null ? null : transform.parent.GetComponentInParent<Canvas>(); }
+        }
+
+        public bool isRootCanvas { get { return parentCanvas == null; } }
+
+        public Canvas rootCanvas
+        {
+            get { return isRootCanvas ? this : parentCanvas.rootCanvas; }
+        }
+
+        bool inherits { get { return !isRootCanvas && !overrideSorting; } }
+
+        public int sortingLayerID
+        {
+            get { return inherits ? parentCanvas.sortingLayerID : _sortingLayerID; }
+            set { _sortingLayerID = value; }
+        }
+
+        public int sortingOrder
+        {
+            get { return inherits ? parentCanvas.sortingOrder : _sortingOrder; }
+            set { _sortingOrder = value; }
+        }
+
+        public RenderMode renderMode
+        {
+            get { return isRootCanvas ? _renderMode : rootCanvas.renderMode; }
+            set { _renderMode = value; }
+        }
+
+        public Camera worldCamera
+        {
+            get { return isRootCanvas ? _worldCamera : rootCanvas.worldCamera; }
+            set { _worldCamera = value; }
+        }
+    }
+
+    public class Camera : Behaviour
+    {
+        [field: SerializeField] public float depth { get; set; }
+    }
+
+    public class Renderer : Component
+    {
+        [field: SerializeField] public int sortingLayerID { get; set; }
+        [field: SerializeField] public int sortingOrder { get; set; }
+    }
+
+    public class SpriteRenderer : Renderer
+    {
+    }
+
+    /// <summary>Layer names: Unity's built-in layers, and the project's user layers (8 to 31) that the host sets.</summary>
+    public struct LayerMask
+    {
+        internal static readonly Dictionary<int, string> names = new Dictionary<int, string>();
+
+        static LayerMask()
+        {
+            SetBuiltInNames();
+        }
+
+        internal static void SetBuiltInNames()
+        {
+            names.Clear();
+            names[0] = "Default";
+            names[1] = "TransparentFX";
+            names[2] = "Ignore Raycast";
+            names[4] = "Water";
+            names[5] = "UI";
+        }
+
+        public static int NameToLayer(string layerName)
+        {
+            foreach (var pair in names)
+            {
+                if (pair.Value == layerName)
+                {
+                    return pair.Key;
+                }
+            }
+            return -1;
+        }
+    }
+}
+
+namespace UnityEngine.SceneManagement
+{
+    /// <summary>The packages import this namespace and call nothing in it; the stand-in loads no scenes.</summary>
+    public static class SceneManager
+    {
+    }
+}
