@@ -219,10 +219,9 @@ namespace XUI
                 //如果没有需要恢复的stack则以调到默认页面来初始化
                 if (!(bool)res)
                 {
-                    // The default page is opened directly, not through runningPromise, and its
-                    // promise is not awaited, so initialization can resolve before that page is
-                    // visible.
-                    _InternalToPageAsync(new PageTransactionOptions()
+                    // The default page is opened directly, not through runningPromise, and
+                    // initialization waits for it, so a navigation queued meanwhile comes after it.
+                    return _InternalToPageAsync(new PageTransactionOptions()
                     {
                         toPageName = defaultUIPage,
                     });
@@ -535,7 +534,7 @@ namespace XUI
             }
             else
             {
-                return _RestoreToStateAsync(stack);
+                return _RestoreToStateAsync(stack).Then(res => true);
             }
         }
 
