@@ -145,6 +145,7 @@ namespace UnityEngine
         }
 
         public float yMax { get { return y + height; } }
+        public Vector2 size { get { return new Vector2(width, height); } }
 
         public bool Contains(Vector2 point)
         {

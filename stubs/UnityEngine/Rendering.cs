@@ -63,9 +63,70 @@ namespace UnityEngine
         }
     }
 
+    /// <summary>Renders nothing: it keeps its settings and its target texture.</summary>
     public class Camera : Behaviour
     {
         [field: SerializeField] public float depth { get; set; }
+        [field: SerializeField] public float aspect { get; set; } = 1;
+        [field: SerializeField] public int cullingMask { get; set; } = -1;
+        [field: SerializeField] public float orthographicSize { get; set; } = 5;
+        [field: SerializeField] public RenderTexture targetTexture { get; set; }
+    }
+
+    /// <summary>An object with a size; nothing renders into it. Released temporaries of the same size are given out again, as in Unity.</summary>
+    public class RenderTexture : Texture
+    {
+        static readonly List<RenderTexture> released = new List<RenderTexture>();
+
+        RenderTexture(int width, int height)
+        {
+            this.width = width;
+            this.height = height;
+            name = "TempBuffer " + width + "x" + height;
+        }
+
+        public int width { get; }
+        public int height { get; }
+
+        public static RenderTexture GetTemporary(int width, int height)
+        {
+            var texture = released.Find(t => t.width == width && t.height == height);
+            released.Remove(texture);
+            return texture ?? new RenderTexture(width, height);
+        }
+
+        public static void ReleaseTemporary(RenderTexture temp)
+        {
+            released.Add(temp);
+        }
+    }
+
+    /// <summary>The stand-in compiles no shaders: Find gives a shader object by name.</summary>
+    public class Shader : Object
+    {
+        public static Shader Find(string name)
+        {
+            return new Shader { name = name };
+        }
+    }
+
+    public class Material : Object
+    {
+        public Material(Shader shader)
+        {
+            name = shader.name;
+        }
+    }
+
+    public class Sprite : Object
+    {
+        public Rect rect { get; private set; }
+        public float pixelsPerUnit { get; private set; }
+
+        public static Sprite Create(Texture2D texture, Rect rect, Vector2 pivot, float pixelsPerUnit)
+        {
+            return new Sprite { name = texture.name, rect = rect, pixelsPerUnit = pixelsPerUnit };
+        }
     }
 
     public class Renderer : Component
@@ -76,6 +137,8 @@ namespace UnityEngine
 
     public class SpriteRenderer : Renderer
     {
+        [field: SerializeField] public Sprite sprite { get; set; }
+        [field: SerializeField] public Material sharedMaterial { get; set; }
     }
 
     /// <summary>Layer names: Unity's built-in layers, and the project's user layers (8 to 31) that the host sets.</summary>

@@ -10,6 +10,17 @@ namespace UnityEngine.UI
         public UnityEvent onClick { get; } = new UnityEvent();
     }
 
+    /// <summary>Base of the UI's graphics; nothing is drawn.</summary>
+    public abstract class Graphic : UIBehaviour
+    {
+        public Canvas canvas { get { return GetComponentInParent<Canvas>(); } }
+    }
+
+    public class RawImage : Graphic
+    {
+        public Texture texture { get; set; }
+    }
+
     /// <summary>Routes the stand-in's (absent) pointer input to the graphics of its canvas.</summary>
     public class GraphicRaycaster : UIBehaviour
     {

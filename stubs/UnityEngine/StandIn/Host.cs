@@ -98,6 +98,15 @@ namespace UnityEngine.StandIn
             mouseHeld = leftButtonHeld;
         }
 
+        /// <summary>A new prefab asset: it is outside the scene and gets no message until it is
+        /// instantiated. Objects parented under it become part of it; add their components after.</summary>
+        public static GameObject NewPrefab(string name)
+        {
+            var prefab = new GameObject(name);
+            Engine.MakeAsset(prefab);
+            return prefab;
+        }
+
         /// <summary>Names a user layer (8 to 31) of the project, as its tag manager would.</summary>
         public static void SetLayerName(int layer, string name)
         {
