@@ -16,6 +16,11 @@ namespace UnityEngine.UI
         public Canvas canvas { get { return GetComponentInParent<Canvas>(); } }
     }
 
+    public class Text : Graphic
+    {
+        public string text { get; set; }
+    }
+
     public class RawImage : Graphic
     {
         public Texture texture { get; set; }
