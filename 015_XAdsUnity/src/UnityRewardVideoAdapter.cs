@@ -3,7 +3,7 @@ using UnityEngine.Advertisements;
 using System.Collections.Generic;
 using UnityEngine.Events;
 using XAds.Mediation;
-using static XAds.Mediation.BaseAdAdapter;
+using static XAds.Mediation.RewardVideoAdapter;
 
 namespace XAds.Unity
 {
@@ -116,13 +116,13 @@ namespace XAds.Unity
                     switch (showResult)
                     {
                         case ShowResult.Failed:
-                            result = RewardVideoShowResult.error;
+                            result = RewardVideoShowResult.Failed;
                             break;
                         case ShowResult.Skipped:
-                            result = RewardVideoShowResult.skip;
+                            result = RewardVideoShowResult.Skipped;
                             break;
                         case ShowResult.Finished:
-                            result = RewardVideoShowResult.finish;
+                            result = RewardVideoShowResult.Finished;
                             break;
                     }
                     option.onComplete(result);
