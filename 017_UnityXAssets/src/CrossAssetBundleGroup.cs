@@ -50,7 +50,7 @@ namespace Unity.XAssets
         public void ConfigAssetBundleDownloadURL(string variantAssetbundleName, string[] urls)
         {
             logger.LogFormat("ConfigAssetBundleDownloadURL: {1} = {0}", urls[0], variantAssetbundleName);
-            if (simulateMode == AssetSimulateMode.Editor)
+            if (simulateMode == AssetSimulateMode.EditorDirect)
             {
                 return;
             }
@@ -74,7 +74,7 @@ namespace Unity.XAssets
 
         public void ClearLocationConfigs()
         {
-            if (simulateMode == AssetSimulateMode.Editor)
+            if (simulateMode == AssetSimulateMode.EditorDirect)
             {
                 return;
             }
@@ -103,7 +103,7 @@ namespace Unity.XAssets
         /// </summary>
         public MS.Task.Promise Build()
         {
-            if (simulateMode == AssetSimulateMode.Editor)
+            if (simulateMode == AssetSimulateMode.EditorDirect)
             {
                 return MS.Task.Promise.Resolve(null);
             }
@@ -123,7 +123,7 @@ namespace Unity.XAssets
         {
             get
             {
-                if (simulateMode == AssetSimulateMode.Editor)
+                if (simulateMode == AssetSimulateMode.EditorDirect)
                 {
                     return true;
                 }
@@ -135,7 +135,7 @@ namespace Unity.XAssets
         {
             get
             {
-                if (simulateMode == AssetSimulateMode.Editor)
+                if (simulateMode == AssetSimulateMode.EditorDirect)
                 {
                     return false;
                 }
@@ -147,7 +147,7 @@ namespace Unity.XAssets
         {
             get
             {
-                if (simulateMode == AssetSimulateMode.Editor)
+                if (simulateMode == AssetSimulateMode.EditorDirect)
                 {
                     return true;
                 }
@@ -159,7 +159,7 @@ namespace Unity.XAssets
         {
             get
             {
-                if (simulateMode == AssetSimulateMode.Editor)
+                if (simulateMode == AssetSimulateMode.EditorDirect)
                 {
                     return true;
                 }
@@ -171,7 +171,7 @@ namespace Unity.XAssets
         {
             get
             {
-                if (simulateMode == AssetSimulateMode.Editor)
+                if (simulateMode == AssetSimulateMode.EditorDirect)
                 {
                     return false;
                 }
@@ -188,7 +188,7 @@ namespace Unity.XAssets
         {
             get
             {
-                if (simulateMode == AssetSimulateMode.Editor)
+                if (simulateMode == AssetSimulateMode.EditorDirect)
                 {
                     return false;
                 }
@@ -215,7 +215,7 @@ namespace Unity.XAssets
         /// </summary>
         public Promise CheckIfDownloadRequiredAsync()
         {
-            if (simulateMode == AssetSimulateMode.Editor)
+            if (simulateMode == AssetSimulateMode.EditorDirect)
             {
                 return Promise.Resolve(false);
             }
@@ -241,7 +241,7 @@ namespace Unity.XAssets
 
         public string[] GetAllBundleNames()
         {
-            if (simulateMode == AssetSimulateMode.Editor)
+            if (simulateMode == AssetSimulateMode.EditorDirect)
             {
                 return new string[0];
             }
@@ -250,7 +250,7 @@ namespace Unity.XAssets
 
         public string[] GetAssetBundleNamesLoaded()
         {
-            if (simulateMode == AssetSimulateMode.Editor)
+            if (simulateMode == AssetSimulateMode.EditorDirect)
             {
                 return new string[0];
             }
@@ -262,7 +262,7 @@ namespace Unity.XAssets
         /// </summary>
         public bool ContainsAsset(string assetPath)
         {
-            if(simulateMode == AssetSimulateMode.Editor)
+            if(simulateMode == AssetSimulateMode.EditorDirect)
             {
                 return true;
             }
@@ -271,7 +271,7 @@ namespace Unity.XAssets
         }
         public bool IsAssetBundleCached(string assetBundleName)
         {
-            if (simulateMode == AssetSimulateMode.Editor)
+            if (simulateMode == AssetSimulateMode.EditorDirect)
             {
                 return true;
             }
@@ -281,7 +281,7 @@ namespace Unity.XAssets
 
         public bool IsAssetBundleDirty(string assetBundleName)
         {
-            if (simulateMode == AssetSimulateMode.Editor)
+            if (simulateMode == AssetSimulateMode.EditorDirect)
             {
                 return false;
             }
@@ -291,7 +291,7 @@ namespace Unity.XAssets
 
         public bool ContainsAssetBundle(string assetBundleName)
         {
-            if (simulateMode == AssetSimulateMode.Editor)
+            if (simulateMode == AssetSimulateMode.EditorDirect)
             {
                 return true;
             }
@@ -300,7 +300,7 @@ namespace Unity.XAssets
 
         public string[] GetUncachedBundleNames()
         {
-            if (simulateMode == AssetSimulateMode.Editor)
+            if (simulateMode == AssetSimulateMode.EditorDirect)
             {
                 return new string[0];
             }
@@ -310,7 +310,7 @@ namespace Unity.XAssets
 
         public string[] GetDirtyAssetbundleNames()
         {
-            if (simulateMode == AssetSimulateMode.Editor)
+            if (simulateMode == AssetSimulateMode.EditorDirect)
             {
                 return new string[0];
             }
@@ -339,7 +339,7 @@ namespace Unity.XAssets
         /// </summary>
         public Promise LoadBundleAsync(string bundleName)
         {
-            if (simulateMode == AssetSimulateMode.Editor)
+            if (simulateMode == AssetSimulateMode.EditorDirect)
             {
                 return Promise.Resolve(null);
             }
@@ -348,7 +348,7 @@ namespace Unity.XAssets
 
         public Promise ReloadAllDirtyBundles()
         {
-            if (simulateMode == AssetSimulateMode.Editor)
+            if (simulateMode == AssetSimulateMode.EditorDirect)
             {
                 return Promise.Resolve(null);
             }
@@ -357,7 +357,7 @@ namespace Unity.XAssets
 
         public Promise ReloadBundles(AssetBundleLoader.ReloadOptions options)
         {
-            if (simulateMode == AssetSimulateMode.Editor)
+            if (simulateMode == AssetSimulateMode.EditorDirect)
             {
                 return Promise.Resolve(null);
             }
@@ -373,7 +373,7 @@ namespace Unity.XAssets
         /// </summary>
         public Promise ReloadBundles(AssetBundleLoader.ReloadOptions options, bool unloadAll)
         {
-            if (simulateMode == AssetSimulateMode.Editor)
+            if (simulateMode == AssetSimulateMode.EditorDirect)
             {
                 return Promise.Resolve(null);
             }
@@ -385,7 +385,7 @@ namespace Unity.XAssets
         /// </summary>
         public Promise LoadAllAssetBundlesAsync()
         {
-            if (simulateMode == AssetSimulateMode.Editor)
+            if (simulateMode == AssetSimulateMode.EditorDirect)
             {
                 return Promise.Resolve(null);
             }
@@ -394,7 +394,7 @@ namespace Unity.XAssets
 
         public bool IsAssetBundleLoaded(string bundleName)
         {
-            if (simulateMode == AssetSimulateMode.Editor)
+            if (simulateMode == AssetSimulateMode.EditorDirect)
             {
                 return true;
             }
@@ -403,7 +403,7 @@ namespace Unity.XAssets
 
         public UnityEngine.Object[] LoadAllAssets(string assetbundleName)
         {
-            if (simulateMode == AssetSimulateMode.Editor)
+            if (simulateMode == AssetSimulateMode.EditorDirect)
             {
                 return new UnityEngine.Object[0];
             }

@@ -39,6 +39,12 @@ namespace UnityEngine
         public static bool isPlaying { get { return true; } }
         public static RuntimePlatform platform { get { return RuntimePlatform.LinuxPlayer; } }
 
+        /// <summary>The StreamingAssets folder of the player: in the program's output folder.</summary>
+        public static string streamingAssetsPath
+        {
+            get { return Path.Combine(AppContext.BaseDirectory, "StreamingAssets"); }
+        }
+
         /// <summary>Unity's defaults for a project named Games.</summary>
         public static string productName { get { return "Games"; } }
         public static string identifier { get { return "com.DefaultCompany.Games"; } }

@@ -31,4 +31,18 @@ namespace UnityEngine
             type = requiredComponent;
         }
     }
+
+    /// <summary>The host calls such static methods at the start of each play session.</summary>
+    [AttributeUsage(AttributeTargets.Method)]
+    public sealed class RuntimeInitializeOnLoadMethodAttribute : Attribute
+    {
+    }
+
+    /// <summary>Puts a ScriptableObject type in the editor's Create menu; the editor is the host's.</summary>
+    [AttributeUsage(AttributeTargets.Class)]
+    public sealed class CreateAssetMenuAttribute : Attribute
+    {
+        public string menuName { get; set; }
+        public string fileName { get; set; }
+    }
 }

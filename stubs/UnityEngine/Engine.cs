@@ -13,6 +13,9 @@ namespace UnityEngine.StandIn
         internal static readonly List<GameObject> sceneObjects = new List<GameObject>();
         internal static readonly List<MonoBehaviour> behaviours = new List<MonoBehaviour>();
         static readonly List<Object> pendingDestroy = new List<Object>();
+        /// <summary>Frames run in this play session.</summary>
+        internal static int frame;
+        static bool started;
         static readonly Dictionary<(Type, string), MethodInfo> messages = new Dictionary<(Type, string), MethodInfo>();
 
         static MethodInfo FindMessage(Type type, string message)
@@ -57,6 +60,40 @@ namespace UnityEngine.StandIn
             {
                 Debug.LogException(e);
             }
+        }
+
+        /// <summary>At the start of a play session Unity calls the [RuntimeInitializeOnLoadMethod] methods;
+        /// the stand-in calls those of the loaded script assemblies (those that use UnityEngine) before
+        /// the session's first frame.</summary>
+        internal static void StartIfNot()
+        {
+            if (started)
+            {
+                return;
+            }
+            started = true;
+            var scripts = AppDomain.CurrentDomain.GetAssemblies().Where(a => a.GetReferencedAssemblies().Any(r => r.Name == "UnityEngine"));
+            foreach (var assembly in scripts.ToArray())
+            {
+                foreach (var type in assembly.GetTypes())
+                {
+                    foreach (var method in type.GetMethods(BindingFlags.Static | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
+                    {
+                        if (method.IsDefined(typeof(RuntimeInitializeOnLoadMethodAttribute), false))
+                        {
+                            method.Invoke(null, null);
+                        }
+                    }
+                }
+            }
+        }
+
+        internal static void Restart()
+        {
+            sceneObjects.Clear();
+            behaviours.Clear();
+            frame = 0;
+            started = false;
         }
 
         internal static List<GameObject> Tree(GameObject root)

@@ -29,9 +29,9 @@ namespace UnityEngine.StandIn
                 }
             }
             Engine.FlushDestroy();
-            Engine.sceneObjects.Clear();
-            Engine.behaviours.Clear();
+            Engine.Restart();
             Coroutine.running.Clear();
+            Caching.cache.Clear();
             Time.time = 0;
             Input.keysDown.Clear();
             pendingKeys.Clear();
@@ -46,9 +46,12 @@ namespace UnityEngine.StandIn
         }
 
         /// <summary>One frame: Start for new scripts, Update, coroutines, the OnGUI passes, then the
-        /// destructions asked for. The keys and mouse given before it are this frame's input.</summary>
+        /// destructions asked for. The keys and mouse given before it are this frame's input. The
+        /// session's first frame first calls the [RuntimeInitializeOnLoadMethod] methods.</summary>
         public static void Frame(float delta = DefaultDelta)
         {
+            Engine.StartIfNot();
+            Engine.frame++;
             Time.time += delta;
             Input.keysDown.UnionWith(pendingKeys);
             pendingKeys.Clear();
