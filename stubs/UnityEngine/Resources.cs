@@ -1,5 +1,6 @@
 // Stand-in for the Unity engine: Resources.Load from the Resources folders of the packages and the
-// program, merged in the output folder, and TextAsset. Not Unity's code.
+// program, merged in the output folder (TextAsset from text files, AudioClip from .wav files, a
+// ScriptableObject from JSON), and TextAsset. Not Unity's code.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -58,6 +59,10 @@ namespace UnityEngine
                         return new TextAsset(File.ReadAllBytes(file + extension));
                     }
                 }
+            }
+            else if (type == typeof(AudioClip) && File.Exists(file + ".wav"))
+            {
+                return new AudioClip();
             }
             else if (typeof(ScriptableObject).IsAssignableFrom(type) && File.Exists(file + ".json"))
             {

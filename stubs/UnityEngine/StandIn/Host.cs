@@ -11,7 +11,8 @@ namespace UnityEngine.StandIn
         public const float DefaultDelta = 1f / 60;
 
         /// <summary>Ends the play session and starts a new one: scripts get OnApplicationQuit, every
-        /// object is destroyed, and time, PlayerPrefs and loaded resources start again.</summary>
+        /// object is destroyed, and time, input, PlayerPrefs, loaded resources, the download cache, the
+        /// master volume, the screen size and the layer names start again.</summary>
         public static void Reset()
         {
             foreach (var b in Engine.behaviours.ToArray())
@@ -32,6 +33,7 @@ namespace UnityEngine.StandIn
             Engine.Restart();
             Coroutine.running.Clear();
             Caching.cache.Clear();
+            AudioListener.volume = 1;
             Time.time = 0;
             Input.keysDown.Clear();
             pendingKeys.Clear();
