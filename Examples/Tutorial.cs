@@ -54,7 +54,7 @@ namespace Examples
             var list = Child(canvas.transform, "List");
             list.localPosition = new Vector3(0, 100, 0);
             var play = Child(list, "PlayButton");
-            play.tag = "Play";
+            play.gameObject.tag = "Play";
             Child(list, "ShopButton");
             var coin = Child(canvas.transform, "Coin");
             Child(coin, "CoinIcon");
@@ -103,6 +103,8 @@ namespace Examples
             Console.WriteLine("List moved to y 300, next frame: PlayButton at {0}", play.position);
             picker.ReleaseAll();
             Console.WriteLine("ReleaseAll: {0} at index {1}; List holds {2}", Path(play), play.GetSiblingIndex(), string.Join(", ", Enumerable.Range(0, list.childCount).Select(i => list.GetChild(i).name + (list.GetChild(i).gameObject.activeSelf ? "" : " (inactive)"))));
+            Console.WriteLine("PickUpWithTag(\"Play\") = {0}, now under {1}", picker.PickUpWithTag("Play").name, play.parent.name);
+            picker.ReleaseAll();
             Console.WriteLine("PickUpWithTag(\"Boss\") = {0}", picker.PickUpWithTag("Boss") == null ? "null" : "found");
 
             Console.WriteLine("== A click on the mask");

@@ -49,8 +49,8 @@ namespace Tests
         {
             var gui = new GameObject("Console").AddComponent<ULogRuntimeGUI>();
             var style = new ULogRuntimeGUI.Styles { iconInfo = Texture("info"), iconWarn = Texture("warn"), iconError = Texture("error"), imageClose = Texture("close") };
-            typeof(ULogRuntimeGUI).GetField("_style", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(gui, style);
-            typeof(ULogRuntimeGUI).GetField("_guiSkin", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(gui, ScriptableObject.CreateInstance<GUISkin>());
+            Set(gui, "_style", style);
+            Set(gui, "_guiSkin", ScriptableObject.CreateInstance<GUISkin>());
             ULogCache.Clear();
             return gui;
         }
@@ -101,6 +101,39 @@ namespace Tests
             Host.Frame();
             Assert.Equal(new[] { "Console" }, Drawn("Button"));
             Assert.True(eventSystem.enabled);
+        }
+
+        [Fact]
+        public void TheConsoleLeavesTheEventSystemOnWhenToldNotToDisableIt()
+        {
+            var eventSystem = new GameObject("EventSystem").AddComponent<EventSystem>();
+            Set(Console(), "_disableUIEventSystemWhenOpen", false);
+
+            Host.Click("Console");
+            Host.Frame();
+
+            Assert.Contains("close", Drawn("Button"));
+            Assert.True(eventSystem.enabled);
+        }
+
+        [Fact]
+        public void DraggingOnTheListScrollsIt()
+        {
+            Console();
+            for (int i = 0; i < 40; i++)
+            {
+                Debug.Log("row " + i);
+            }
+            Host.Click("Console");
+            Host.RunFrames(5);
+            var before = int.Parse(Drawn("Button")[2].Substring(4));
+
+            Host.Mouse(new Vector2(400, 300), true);
+            Host.Frame();
+            Host.Mouse(new Vector2(400, 200), true);
+            Host.RunFrames(2);
+
+            Assert.Equal("row " + (before - 5), Drawn("Button")[2]);
         }
 
         [Fact]

@@ -53,11 +53,11 @@ namespace MS.ULog
                 // re-enabling it.
                 if (_isConsoleOpen != value)
                 {
-                    if (value)
+                    if (value && _disableUIEventSystemWhenOpen)
                     {
-                        // The console disables the game's UI EventSystem while open, so touches on
-                        // the list don't reach game UI. On close, only the instance it disabled
-                        // itself is re-enabled.
+                        // Unless turned off in the inspector, the console disables the game's UI
+                        // EventSystem while open, so touches on the list don't reach game UI. On
+                        // close, only the instance it disabled itself is re-enabled.
                         var currentEventSystem = FindObjectOfType<EventSystem>();
                         if (currentEventSystem != null && currentEventSystem.enabled)
                         {

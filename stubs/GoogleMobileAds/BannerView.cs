@@ -9,8 +9,7 @@ namespace GoogleMobileAds.Api
 {
     public enum AdPosition
     {
-        Top,
-        Bottom,
+        Bottom = 1,
     }
 
     public class AdSize

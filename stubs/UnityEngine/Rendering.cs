@@ -9,7 +9,6 @@ namespace UnityEngine
     {
         ScreenSpaceOverlay = 0,
         ScreenSpaceCamera = 1,
-        WorldSpace = 2,
     }
 
     /// <summary>
