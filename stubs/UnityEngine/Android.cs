@@ -7,9 +7,9 @@ namespace UnityEngine
 {
     public class AndroidJavaObject : IDisposable
     {
-        readonly string _className;
+        internal readonly string _className;
 
-        public AndroidJavaObject(string className, params object[] args)
+        internal AndroidJavaObject(string className)
         {
             _className = className;
         }
@@ -27,11 +27,9 @@ namespace UnityEngine
     public class AndroidJavaClass : AndroidJavaObject
     {
         static readonly AndroidJavaObject currentActivity = new AndroidJavaObject("com.unity3d.player.UnityPlayerActivity");
-        readonly string _className;
 
         public AndroidJavaClass(string className) : base(className)
         {
-            _className = className;
         }
 
         /// <summary>UnityPlayer.currentActivity is the player's activity; there is no other static field to read.</summary>

@@ -1,7 +1,6 @@
-// Stand-in for the Unity engine: Application, Time and PlayerPrefs, as a player of a project that
-// keeps Unity's default settings would report them. Not Unity's code.
+// Stand-in for the Unity engine: Application and Time, as a player of a project that keeps Unity's
+// default settings would report them. Not Unity's code.
 using System;
-using System.Collections.Generic;
 using System.Globalization;
 using System.IO;
 

@@ -1,5 +1,6 @@
-// Stand-in for the Unity engine: Canvas, Camera and the renderers. They hold the values that the
-// packages set and read (sorting, render mode, camera depth); nothing is rendered. Not Unity's code.
+// Stand-in for the Unity engine: Canvas, Camera, the renderers, render textures, shaders,
+// materials, sprites and layer names. They hold the values that the packages set and read
+// (sorting, render mode, camera settings, sizes); nothing is rendered. Not Unity's code.
 using System.Collections.Generic;
 using UnityEngine.StandIn;
 

@@ -1,6 +1,6 @@
 // Stand-in for the Unity engine: Resources.Load from the Resources folders of the packages and the
 // program, merged in the output folder (TextAsset from text files, AudioClip from .wav files, a
-// ScriptableObject from JSON), and TextAsset. Not Unity's code.
+// ScriptableObject from JSON), TextAsset, and PlayerPrefs, kept for the run. Not Unity's code.
 using System;
 using System.Collections.Generic;
 using System.IO;
