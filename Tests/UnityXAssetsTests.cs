@@ -18,6 +18,12 @@ namespace Tests
     {
         readonly string folder = Directory.CreateTempSubdirectory("xassets").FullName;
 
+        public override void Dispose()
+        {
+            Directory.Delete(folder, true);
+            base.Dispose();
+        }
+
         public class Gem : MonoBehaviour
         {
             public int value;
