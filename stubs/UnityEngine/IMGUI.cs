@@ -172,11 +172,6 @@ namespace UnityEngine.StandIn
         public string name { get; internal set; }
         public Color color { get; internal set; }
         public Rect rect { get; internal set; }
-
-        public override string ToString()
-        {
-            return kind + " \"" + name + "\" " + color;
-        }
     }
 
     internal static class Imgui
