@@ -92,7 +92,12 @@ namespace Tests
             Assert.Empty(Drawn("Label"));
 
             Host.PressKey(KeyCode.A);
+            Host.PressKey(KeyCode.W);
+            Host.PressKey(KeyCode.E);
+            logs.Clear();
             Host.Frame();
+            var test = "Test:" + Time.time;
+            Assert.Equal(new[] { "Log: " + test, "Warning: " + test, "Error: " + test }, logs);
             Host.Click("Clear");
             Host.RunFrames(2);
             Assert.Equal(0, ULogCache.Count);
@@ -101,6 +106,22 @@ namespace Tests
             Host.Frame();
             Assert.Equal(new[] { "Console" }, Drawn("Button"));
             Assert.True(eventSystem.enabled);
+        }
+
+        [Fact]
+        public void ClosingReEnablesOnlyTheEventSystemThatOpeningDisabled()
+        {
+            var eventSystem = new GameObject("EventSystem").AddComponent<EventSystem>();
+            var console = Console();
+            console.isConsoleOpen = true;
+            console.isConsoleOpen = false;
+            Assert.True(eventSystem.enabled);
+
+            eventSystem.enabled = false;
+            console.isConsoleOpen = true;
+            console.isConsoleOpen = false;
+
+            Assert.False(eventSystem.enabled);
         }
 
         [Fact]
@@ -196,11 +217,38 @@ namespace Tests
         }
 
         [Fact]
-        public void TheErrorTabAlsoFiltersAssertsAndExceptions()
+        public void PastTheCapTheConsoleKeepsEveryErrorOnlyWhenItsInspectorFieldSaysSo()
+        {
+            foreach (var keep in new[] { true, false })
+            {
+                var go = new GameObject("Console");
+                go.SetActive(false);
+                Set(go.AddComponent<ULogRuntimeGUI>(), "_keepErrorInCache", keep);
+                go.SetActive(true);
+                ULogCache.Clear();
+                for (int i = 0; i <= 500; i++)
+                {
+                    Debug.LogError("err " + i);
+                }
+                for (int i = 0; i < 10; i++)
+                {
+                    Debug.Log("info " + i);
+                }
+
+                var cached = Enumerable.Range(0, ULogCache.Count).Select(ULogCache.GetCondition).ToList();
+                Assert.Equal(keep ? "err 1" : "err 10", cached[0]);
+                Assert.Equal(keep ? new[] { "err 500", "info 9" } : new[] { "info 8", "info 9" }, cached.Skip(499));
+            }
+        }
+
+        [Fact]
+        public void AnExceptionCountsAsAnErrorForTheButtonColourAndTheErrorTab()
         {
             Console();
             Debug.LogException(new System.Exception("thrown"));
             Debug.Log("plain");
+            Host.Frame();
+            Assert.Equal(Color.red.ToString(), Host.DrawnControls.Single(c => c.name == "Console").color.ToString());
             Host.Click("Console");
             Host.RunFrames(2);
             Assert.Contains("Exception: thrown", Drawn("Button"));

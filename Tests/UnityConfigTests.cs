@@ -65,6 +65,7 @@ flavors:
             Assert.Equal("on", features["ads"]);
             Assert.Equal(new List<object> { "play", "web" }, properties["channels"]);
             Assert.Equal("play", Load(Yaml).GetFlavorReader(new[] { "google", "release" }).GetProperty<string>("host"));
+            Assert.Equal("play", Load(Yaml.Replace("host: api", "host:")).GetFlavorReader(new[] { "google", "release" }).GetProperty<string>("host"));
         }
 
         [Fact]

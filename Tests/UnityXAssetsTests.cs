@@ -127,6 +127,10 @@ namespace Tests
             Assert.Equal(new[] { "ui.sd", "icons.sd", "sound" }, new AssetBundleGroup.AssetBundleManifestWrapper(manifest, new[] { "sd", "hd" }).GenerateBundleVariantNames());
             Assert.Equal(new[] { "ui.hd", "icons.sd", "sound" }, new AssetBundleGroup.AssetBundleManifestWrapper(manifest, new[] { "hd" }).GenerateBundleVariantNames());
             Assert.Equal(new[] { "ui.hd", "icons.sd", "sound" }, new AssetBundleGroup.AssetBundleManifestWrapper(manifest, null).GenerateBundleVariantNames());
+
+            Manifest("folders", ("ui/menu.hd", "1", new string[0]), ("ui/menu.sd", "2", new string[0]), ("level1/common", "3", new string[0]), ("level2/common", "4", new string[0]));
+            manifest = AssetBundle.LoadFromFile(Path.Combine(folder, "folders")).LoadAsset<AssetBundleManifest>("assetbundlemanifest");
+            Assert.Equal(new[] { "ui/menu.sd", "level1/common", "level2/common" }, new AssetBundleGroup.AssetBundleManifestWrapper(manifest, new[] { "sd", "hd" }).GenerateBundleVariantNames());
         }
 
         [Fact]

@@ -50,7 +50,7 @@ namespace Tests
         {
             new SoundPlayer(new SoundPlayerConfig()).Play("Sounds/click");
 
-            Assert.Equal("Warning: do not find audioclip at: /Sounds/click", logs.Single());
+            Assert.Equal("Log: AudioSource AudioSource(SoundPlayer-Default): PlayOneShot click", logs.Single());
         }
 
         [Fact]
@@ -64,8 +64,8 @@ namespace Tests
             player.Stop("voice");
             player.Stop("none");
 
-            Assert.Equal(new[] { "Log: AudioSource AudioSouce(bgm): Play /a", "Log: AudioSource AudioSouce(voice): Play /b", "Log: AudioSource AudioSouce(bgm): Play /c", "Log: AudioSource AudioSouce(voice): Stop" }, logs);
-            Assert.Equal("/c", bgm.clip.name);
+            Assert.Equal(new[] { "Log: AudioSource AudioSouce(bgm): Play a", "Log: AudioSource AudioSouce(voice): Play b", "Log: AudioSource AudioSouce(bgm): Play c", "Log: AudioSource AudioSouce(voice): Stop" }, logs);
+            Assert.Equal("c", bgm.clip.name);
             Assert.True(bgm.isPlaying);
         }
 

@@ -96,7 +96,12 @@ namespace MS.ULog
             }
 
             if (_nextToBeRemoveLogIndex >= _logTypes.Count)
+            {
+                // Every entry is an error: index 0 is removed, which shifts the other errors down
+                // by one, so the scan resumes at the entry added next.
+                _nextToBeRemoveLogIndex = _logTypes.Count - 1;
                 return 0; // default will remove 0 index log
+            }
 
             return _nextToBeRemoveLogIndex;
         }
@@ -145,9 +150,8 @@ namespace MS.ULog
             {
                 _hasWarning = true;
             }
-            // Only LogType.Error sets this flag. Assert and Exception entries do not turn the
-            // console button red.
-            if (type == LogType.Error)
+            // Error, Assert and Exception entries all turn the console button red.
+            if (type == LogType.Error || type == LogType.Assert || type == LogType.Exception)
             {
                 _hasError = true;
             }

@@ -68,6 +68,7 @@ namespace MS.ULog
                     else if (_eventSystem)
                     {
                         _eventSystem.enabled = true;
+                        _eventSystem = null;
                     }
                 }
                 _isConsoleOpen = value;

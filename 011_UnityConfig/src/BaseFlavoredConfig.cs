@@ -674,6 +674,12 @@ namespace UnityConfig
                 if (to.ContainsKey(kv.Key) && to[kv.Key] != null)
                 {
                     var v = to[kv.Key];
+                    // A null value (a key with nothing after it) leaves the earlier value in
+                    // place, as for any other scalar.
+                    if (value == null)
+                    {
+                        continue;
+                    }
                     // Both sides must be the same runtime type; for example a map in one flavor
                     // and a string in another for the same key throws here and stops the merge.
                     if (v.GetType() != value.GetType())

@@ -572,12 +572,11 @@ namespace Unity.XAssets
 
             public string[] GenerateBundleVariantNames()
             {
-                // Bundles are grouped by file name without directory or extension. In each group,
+                // Bundles are grouped by the whole name less its variant extension. In each group,
                 // the first fallback variant present wins, otherwise the first name in manifest
                 // order. Example: "ui.hd" and "ui.sd" with fallback ["sd", "hd"] give "ui.sd".
-                // With no fallback list they give "ui.hd". Bundles sharing a file name in
-                // different directories fall into one group.
-                return manifest.GetAllAssetBundles().GroupBy(arg => Path.GetFileNameWithoutExtension(arg)).Select(
+                // With no fallback list they give "ui.hd".
+                return manifest.GetAllAssetBundles().GroupBy(arg => Path.ChangeExtension(arg, null)).Select(
                     group =>
                     {
                         if (_variantsFallback != null)

@@ -59,8 +59,8 @@ namespace XAudios {
         /// 通过配置的加载器，加载指定路劲的资源
         /// </summary>
         private AudioClip LoadClip(string soundName) {
-            // An empty root path gives a leading slash, e.g. "" and "click" become "/click".
-            var assetPath = _rootPath + "/" + soundName;
+            // With an empty root path the name is the whole path, e.g. "" and "click" give "click".
+            var assetPath = _rootPath.Length > 0 ? _rootPath + "/" + soundName : soundName;
             var clip = _loader(assetPath);
             // Uses Unity's implicit bool, so a destroyed clip counts as missing too.
             if (!clip) {
