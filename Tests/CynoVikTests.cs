@@ -49,6 +49,25 @@ namespace Tests
         }
 
         [Fact]
+        public void AnOverrideSorterEnabledAgainShowsItsOwnValues()
+        {
+            var sprite = new GameObject("Sprite");
+            sprite.SetActive(false);
+            sprite.transform.SetParent(NewCanvas("Canvas", 10).transform);
+            var renderer = sprite.AddComponent<SpriteRenderer>();
+            var sorter = sprite.AddComponent<RendererSorterWithCanvas>();
+            Set(sorter, "_overrideSorting", true);
+            Set(sorter, "_sortingLayer", 12);
+            Set(sorter, "_sortingOrder", -4);
+            sprite.SetActive(true);
+
+            sorter.enabled = false;
+            Assert.Equal((0, 0), (renderer.sortingLayerID, renderer.sortingOrder));
+            sorter.enabled = true;
+            Assert.Equal((12, -4), (renderer.sortingLayerID, renderer.sortingOrder));
+        }
+
+        [Fact]
         public void RegisterMovesACallbackToItsNewCanvasAndUnregisterDropsIt()
         {
             var a = NewCanvas("A", 1);

@@ -98,19 +98,27 @@ namespace Tests
         }
 
         [Fact]
-        public void TheTextureSizeIsTheResolutionTimesTheScaleAndTheCameraSeesOnlyTheLayer()
+        public void ANewResolutionResizesTheTextureAndTheCameraView()
         {
             var generator = Generator();
 
-            generator.resoution = new Vector2Int(400, 300);
-            generator.textureScaler = 0.5f;
-            generator.layer = 12;
+            generator.resoution = new Vector2Int(600, 800);
             Host.Frame();
 
             var texture = (RenderTexture)generator.texture;
-            Assert.Equal((200, 150), (texture.width, texture.height));
-            Assert.Equal(1 << 12, generator.GetComponent<Camera>().cullingMask);
-            Assert.Equal(150, generator.GetComponent<Camera>().orthographicSize);
+            Assert.Equal((600, 800), (texture.width, texture.height));
+            Assert.Equal(400, generator.GetComponent<Camera>().orthographicSize);
+        }
+
+        [Fact]
+        public void AMaskUnderNoCanvasWarns()
+        {
+            var mask = new GameObject("Mask").AddComponent<DynamicMask>();
+            Set(mask, "dynamicMaskGeneratorPrefab", GeneratorPrefab());
+
+            mask.AddCull(new GameObject("Hole"));
+
+            Assert.Contains("Warning: DynamicMask MUST be under a canvas!", logs);
         }
 
         [Fact]

@@ -104,6 +104,40 @@ namespace Tests
         }
 
         [Fact]
+        public void ANewModeKeepsThePanelShownOrHidden()
+        {
+            var shown = Panel("Shown", null, Mode.GameObjectActive);
+            var hidden = Panel("Hidden", null, Mode.TransformScale);
+            hidden.visible = false;
+
+            shown.visibleControlMode = Mode.TransformScale;
+            hidden.visibleControlMode = Mode.GameObjectActive;
+
+            Assert.Equal((Mode.TransformScale, true), (shown.visibleControlMode, shown.visibleInHierarchy));
+            Assert.Equal(Vector3.one, shown.transform.localScale);
+            Assert.Equal((Mode.GameObjectActive, false), (hidden.visibleControlMode, hidden.gameObject.activeSelf));
+        }
+
+        [Fact]
+        public void AMovedPanelLinksToItsNearestPanelAncestorOrToNone()
+        {
+            var root = new GameObject("Canvas").AddComponent<Canvas>().transform;
+            var g1 = Panel("G1", root, Mode.TransformScale);
+            var g2 = Panel("G2", root, Mode.TransformScale);
+            var p = Panel("P", g1.transform, Mode.TransformScale);
+            var c = Panel("C", p.transform, Mode.TransformScale);
+            p.transform.SetParent(g2.transform, false);
+            p.visible = false;
+            Assert.False(c.visibleInHierarchy);
+
+            var q = Panel("Q", root, Mode.TransformScale);
+            var d = Panel("D", q.transform, Mode.TransformScale);
+            q.visible = false;
+            d.transform.SetParent(root, false);
+            Assert.True(d.visibleInHierarchy);
+        }
+
+        [Fact]
         public void TheSorterLeavesTheCanvasAloneWithNoneAndAppliesItsOwnValuesWithCustom()
         {
             var root = new GameObject("Canvas").AddComponent<Canvas>();

@@ -108,6 +108,45 @@ namespace Tests
         }
 
         [Fact]
+        public void GoingToTheDialogOnTopIsIgnored()
+        {
+            var main = Scene("Main", new GameObject("Canvas").AddComponent<Canvas>().transform);
+            Wait(To(main, "Dialog"));
+
+            Wait(To(main, "Dialog"));
+            Wait(main.BackAsync());
+
+            Assert.Equal("Home+* Dialog-", Pages(main));
+        }
+
+        [Fact]
+        public void BackUntilAPageNotInTheStackStopsAtTheBottomAndLetsLaterCallsRun()
+        {
+            var main = Scene("Main", new GameObject("Canvas").AddComponent<Canvas>().transform);
+            Wait(To(main, "Shop"));
+
+            var back = main.BackUntilAsync("Nowhere");
+            Wait(back);
+            Wait(To(main, "Dialog"));
+
+            Assert.Null(back.result);
+            Assert.Equal("Home+ Shop- Dialog+*", Pages(main));
+        }
+
+        [Fact]
+        public void DestroyingARefusedDuplicateSceneKeepsTheRegisteredOne()
+        {
+            var canvas = new GameObject("Canvas").AddComponent<Canvas>();
+            var first = Scene("A", canvas.transform);
+            var duplicate = Scene("A", canvas.transform);
+
+            Object.Destroy(duplicate.gameObject);
+            Host.Frame();
+
+            Assert.Same(first, UISceneManager.GetScene("A"));
+        }
+
+        [Fact]
         public void APageStackKeepsDialogsOnTheirFullScreenPage()
         {
             var stack = new UIScene.PageStack();
@@ -181,7 +220,8 @@ namespace Tests
             var near = new GameObject("Near").AddComponent<Camera>();
             var far = new GameObject("Far").AddComponent<Camera>();
             near.depth = 1;
-            var overlay = On("Overlay", RenderMode.ScreenSpaceOverlay, null, 0);
+            var popup = On("Popup", RenderMode.ScreenSpaceOverlay, null, 30);
+            var overlay = On("Overlay", RenderMode.ScreenSpaceOverlay, null, 3);
             var high = On("High", RenderMode.ScreenSpaceCamera, far, 10);
             var low = On("Low", RenderMode.ScreenSpaceCamera, far, 5);
             var front = On("Front", RenderMode.ScreenSpaceCamera, near, 0);
@@ -189,8 +229,8 @@ namespace Tests
             Assert.True(UISceneManager.CompareSceneOrder(overlay, front) > 0);
             Assert.True(UISceneManager.CompareSceneOrder(front, high) > 0);
             Assert.True(UISceneManager.CompareSceneOrder(low, high) < 0);
-            Assert.Equal(new[] { "Low", "High", "Front", "Overlay" }, UISceneManager.activeScenes.Select(s => s.name));
-            Assert.Same(overlay, UISceneManager.top);
+            Assert.Equal(new[] { "Low", "High", "Front", "Overlay", "Popup" }, UISceneManager.activeScenes.Select(s => s.name));
+            Assert.Same(popup, UISceneManager.top);
         }
     }
 }

@@ -41,7 +41,7 @@ namespace MS.Tutorial {
                // The render texture is replaced on every rebuild, so the RawImage has to follow
                // each new one, not just the first.
                _maskGenerator.onTextureRebuild += texture => rawImage.texture = texture;
-               var c = rawImage.canvas.rootCanvas;
+               var c = rawImage.canvas ? rawImage.canvas.rootCanvas : null;
                if (c) {
                   // Parented to the root canvas with worldPositionStays false, then scale reset so
                   // the canvas scale does not carry into the generator's local values.

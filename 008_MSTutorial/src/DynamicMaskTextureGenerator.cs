@@ -80,6 +80,7 @@ namespace MS.Tutorial {
             }
             _referenceResolution = value;
             _resolutionDirty = true;
+            _isRenderTextureSizeDirty = true;
          } 
       }
       #endregion 

@@ -29,14 +29,7 @@ namespace CynoVik
 
         private void UpdateSortingLayer()
         {
-            // When disabled, both serialized fields are reset to 0, so any override values are
-            // lost and the renderer falls back to layer 0, order 0.
-            if (!enabled)
-            {
-                _sortingLayer = 0;
-                _sortingOrder = 0;
-            }
-            else if (!_overrideSorting && canvas)
+            if (enabled && !_overrideSorting && canvas)
             {
                 // Values are copied into the serialized fields so the renderer update below uses
                 // one path for both copied and override values.
@@ -44,11 +37,12 @@ namespace CynoVik
                 _sortingOrder = canvas.sortingOrder;
             }
 
-            // Without a Renderer only the fields change.
+            // Without a Renderer only the fields change. When disabled, the renderer falls back to
+            // layer 0, order 0, and the fields keep their values for the next enable.
             if (psr)
             {
-                psr.sortingLayerID = _sortingLayer;
-                psr.sortingOrder = _sortingOrder;
+                psr.sortingLayerID = enabled ? _sortingLayer : 0;
+                psr.sortingOrder = enabled ? _sortingOrder : 0;
             }
         }
 

@@ -684,9 +684,8 @@ namespace XUI
         {
             var toPageName = options.toPageName;
             var fromPageNode = _currentPageNode;
-            // Only compared with the current full-screen page's name; opening a dialog that is
-            // already on top is not caught here.
-            if (fromPageNode != null && toPageName == fromPageNode.name)
+            // Compared with the current full-screen page's name and with the dialog on top.
+            if (fromPageNode != null && (toPageName == fromPageNode.name || toPageName == fromPageNode.Peek()))
             {
                 logger.WarnFormat("To same panel {0},ignore.",toPageName);
                 return Promise.Resolve(GetPage(toPageName));
@@ -995,8 +994,7 @@ namespace XUI
 
         /// <summary>
         /// Steps back one page at a time until the named page is on top; if the name is never
-        /// reached, back stops at the bottom page and the promise stays pending, blocking every
-        /// later call.
+        /// reached, back stops at the bottom page and the promise resolves null.
         /// </summary>
         public Promise BackUntilAsync(string pageName)
         {
@@ -1018,6 +1016,10 @@ namespace XUI
                          if (currentPageName == pageName)
                          {
                              resolver.Resolve(GetPage(pageName));
+                         }
+                         else if (!hasPrePage)
+                         {
+                             resolver.Resolve(null);
                          }
                          else
                          {

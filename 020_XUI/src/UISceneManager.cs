@@ -56,9 +56,11 @@ namespace XUI
         public static void UnregisterScene(UIScene scene)
         {
             logger.Log("UnRegisterScene:" + scene.name);
-            // Removes by name, so destroying a refused duplicate also removes the registered scene
-            // with that name.
-            _scenes.Remove(scene.name);
+            // Only the registered instance is removed, not a refused duplicate of the same name.
+            if (GetScene(scene.name) == scene)
+            {
+                _scenes.Remove(scene.name);
+            }
         }
 
         internal static void Enable(UIScene scene)
@@ -129,7 +131,7 @@ namespace XUI
         /// <summary>
         /// Negative when s1 draws below s2: overlay canvases come after camera canvases, a camera
         /// canvas comes after one without a camera, a higher camera depth comes later, and on a
-        /// shared camera the higher sortingOrder comes later.
+        /// shared camera or with no camera the higher sortingOrder comes later.
         /// </summary>
         public static int CompareSceneOrder(UIScene s1, UIScene s2)
         {
@@ -150,7 +152,7 @@ namespace XUI
             if (c1Camera == null && c2Camera !=null )
                 return -1;
             if (c1Camera == null && c2Camera == null)
-                return 0;
+                return c1.sortingOrder - c2.sortingOrder;
             //两个不是一个想机，比较深度
             else if (c1Camera != c2Camera)
             {

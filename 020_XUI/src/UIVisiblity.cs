@@ -165,20 +165,20 @@ namespace XUI
 
         /// <summary>
         /// Links to the nearest ancestor that is not in GameObjectActive mode, moving this panel
-        /// out of its old parent's child set. If none is found, an existing link is kept.
+        /// out of its old parent's child set. If none is found, the old link is dropped.
         /// </summary>
         void RedirectParentUI()
         {
+            if (_parent != null)
+            {
+                _parent._children.Remove(this);
+                _parent = null;
+            }
             for (Transform t = transform.parent; t != null; t = t.parent)
             {
                 var ui = t.GetComponent<UIVisiblity>();
-                if (ui && ui.visibleControlMode != VisibleControlMode.GameObjectActive
-                    && _parent != ui)
+                if (ui && ui.visibleControlMode != VisibleControlMode.GameObjectActive)
                 {
-                    if (_parent != null)
-                    {
-                        _parent._children.Remove(this);
-                    }
                     _parent = ui;
                     _parent._children.Add(this);
                     return;
@@ -285,8 +285,8 @@ namespace XUI
             {
                 return _visibleCtrlMode;
             }
-            // Before initialization the mode is only stored. After it, the branches adjust scale
-            // or activation but never store the new value, so the mode in use does not change.
+            // Before initialization the mode is only stored. After it, scale and activation are
+            // adjusted so that the panel keeps its visibility in the new mode.
             set
             {
                 if (_initialized)
@@ -298,13 +298,13 @@ namespace XUI
                     if (value == VisibleControlMode.GameObjectActive)
                     {
                         transform.localScale = Vector3.one;
-                        gameObject.SetActive(true);
+                        gameObject.SetActive(visible);
                     }
                     else if (value == VisibleControlMode.TransformScale)
                     {
                         if (visible)
                         {
-                            transform.localScale = Vector3.zero;
+                            transform.localScale = Vector3.one;
                         }
                         else
                         {
@@ -313,10 +313,7 @@ namespace XUI
                         }
                     }
                 }
-                else
-                {
-                    _visibleCtrlMode = value;
-                }
+                _visibleCtrlMode = value;
             }
         }
 
