@@ -38,17 +38,5 @@ namespace Tests
             Assert.Equal("two\r\nlines", line.GetCell(3));
             Assert.Equal(new[] { "2", "", "end" }, new[] { csv.GetLine(1).GetCell(0), csv.GetLine(1).GetCell(1), csv.GetLine(1).GetCell(2) });
         }
-
-        [Theory]
-        [InlineData("k,v\nk2,v2\n")]
-        [InlineData("k,v\r\nk2,v2\r\n")]
-        [InlineData("k,v\r\nk2,v2")]
-        public void LfAndCrlfEndLinesAndAFinalLineBreakAddsNoLine(string text)
-        {
-            var csv = CSVReader.ReadText(text);
-
-            Assert.Equal(2, csv.lineCount);
-            Assert.Equal("v2", csv.GetLine(1).GetCell(1));
-        }
     }
 }

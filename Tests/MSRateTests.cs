@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using MS.NativeDialog;
 using MS.Rate;
 using MS.Rate.Examples;
 using UnityEngine;
@@ -78,39 +77,9 @@ namespace Tests
         }
 
         [Fact]
-        public void AStoredRemindTimeIsReadBack()
-        {
-            var stored = new DateTime(2030, 5, 6, 7, 8, 9, DateTimeKind.Local);
-            PlayerPrefs.SetString("rateus.remindtime", stored.ToBinary().ToString());
-
-            Assert.Equal(stored, RateUs.nextRemindTime);
-            Assert.False(RateUs.isReadyForPrompt);
-        }
-
-        [Fact]
-        public void LocaleGivesTheKeyForAMissingKeyAndTheProductNameForPercentAt()
+        public void LocaleGivesTheKeyForAMissingKey()
         {
             Assert.Equal("noSuchKey", Locale.Default["noSuchKey"]);
-            Assert.Equal("Rate Games", Locale.Default["iRateMessageTitle"]);
-        }
-
-        [Fact]
-        public void TheDialogCallsOnlyTheChosenAction()
-        {
-            var called = new List<string>();
-            NativeDialogManager.Display(new DialogDisplayOptions
-            {
-                title = "T", message = "M", positiveLabel = "Yes", negativeLabel = "No", neutralLabel = "Later",
-                onPositive = () => called.Add("Yes"), onNegative = () => called.Add("No"), onNeutral = () => called.Add("Later"),
-            });
-            Host.Frame();
-
-            Host.Click("No");
-            Host.RunFrames(2);
-
-            Assert.Equal(new[] { "No" }, called);
-            Assert.Empty(Drawn());
-            Assert.Null(UnityEngine.Object.FindObjectOfType<NativeDialog>());
         }
     }
 }

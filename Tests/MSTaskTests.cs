@@ -31,6 +31,60 @@ namespace Tests
         }
 
         [Fact]
+        public void RaceSettlesAsTheFirstTaskToSettle()
+        {
+            var won = Promise.Race(new Promise.PromiseTask[] { () => Promise.WaitSeconds(0.6f).Then(_ => "slow"), () => Promise.WaitSeconds(0.3f).Then(_ => "fast") });
+            var failed = Promise.Race(new Promise.PromiseTask[] { () => Promise.WaitSeconds(0.6f).Then(_ => "slow"), () => Promise.Reject("failed first") });
+            var caught = failed.Catch(err => err);
+
+            Settle(won);
+            Settle(caught);
+
+            Assert.Equal("fast", won.result);
+            Assert.Equal(Promise.State.Rejected, failed.state);
+            Assert.Equal("failed first", caught.result);
+        }
+
+        [Fact]
+        public void SequenceStartsEachTaskAfterThePreviousAndSettlesWithTheLastOrTheFirstFailure()
+        {
+            var steps = new List<string>();
+            Promise.PromiseTask Step(string name)
+            {
+                return () =>
+                {
+                    steps.Add(name);
+                    return Promise.WaitSeconds(0.2f).Then(_ => { steps.Add(name + " done"); return name; });
+                };
+            }
+            var sequence = Promise.Sequence(new[] { Step("a"), Step("b") });
+            var failing = Promise.Sequence(new Promise.PromiseTask[] { () => Promise.Reject("bad"), Step("c") }).Catch(err => err);
+
+            Settle(sequence);
+            Settle(failing);
+
+            Assert.Equal("b", sequence.result);
+            Assert.Equal(new[] { "a", "a done", "b", "b done" }, steps);
+            Assert.Equal("bad", failing.result);
+        }
+
+        [Fact]
+        public void SequenceWithAProviderHandsEachResultToTheNextCallUntilItGivesNull()
+        {
+            var given = new List<object>();
+            var sequence = Promise.Sequence(previous =>
+            {
+                given.Add(previous);
+                return given.Count < 3 ? Promise.WaitSeconds(0.1f).Then(_ => given.Count) : null;
+            });
+
+            Settle(sequence);
+
+            Assert.Equal(new object[] { null, 1, 2 }, given);
+            Assert.Equal(2, sequence.result);
+        }
+
+        [Fact]
         public void APromiseResolvedWithAPromiseAdoptsItsOutcome()
         {
             Promise.PromiseResolver inner = null;

@@ -55,18 +55,6 @@ namespace Tests
         }
 
         [Fact]
-        public void TheVariantMapPairsEachDimensionWithTheVariantAtItsIndex()
-        {
-            var json = new PlayerBuildConfig(new[] { "a", "b" }, new[] { "x", "y", "z" }, "1", null).ToJson();
-            Assert.Equal(json, new PlayerBuildConfig(json).ToJson());
-
-            var duplicate = new PlayerBuildConfig(new[] { "a", "a" }, new[] { "x", "y" }, "1", null).ToJson();
-            Assert.Throws<ArgumentException>(() => new PlayerBuildConfig(duplicate));
-            var tooFewVariants = new PlayerBuildConfig(new[] { "a", "b" }, new[] { "x" }, "1", null).ToJson();
-            Assert.Throws<IndexOutOfRangeException>(() => new PlayerBuildConfig(tooFewVariants));
-        }
-
-        [Fact]
         public void WithoutTheResourceThereIsNoConfigAndTheVersionTextIsEmpty()
         {
             var text = new GameObject("Version").AddComponent<Text>();

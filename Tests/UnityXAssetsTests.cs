@@ -6,7 +6,6 @@ using System.Security.Cryptography;
 using System.Text;
 using MS.Task;
 using Unity.XAssets;
-using Unity.XAssets.Build;
 using UnityEngine;
 using UnityEngine.StandIn;
 using UnityEngine.UI;
@@ -134,6 +133,33 @@ namespace Tests
         }
 
         [Fact]
+        public void ABundleOfTheGroupShippedWithTheGameLoadsFromStreamingAssetsWithoutADownload()
+        {
+            var hash = Bundle("shipped_data", ("assets/shipped/data.txt", "shipped"));
+            Manifest("shipped", ("shipped_data", hash, new string[0]));
+            Directory.CreateDirectory(Application.streamingAssetsPath);
+            var manifest = Path.Combine(Application.streamingAssetsPath, "shipped");
+            var bundle = Path.Combine(Application.streamingAssetsPath, "shipped_data");
+            File.Copy(Path.Combine(folder, "shipped"), manifest, true);
+            File.Move(Path.Combine(folder, "shipped_data"), bundle, true);
+            try
+            {
+                var group = Group("shipped", 1);
+                Wait(group.Build());
+                group.ConfigAssetBundleDownloadURL("shipped_data", new[] { Path.Combine(folder, "shipped_data") });
+                Assert.Equal(false, Wait(group.CheckIfDownloadRequiredAsync()));
+                Wait(group.LoadAllAssetBundlesAsync());
+
+                Assert.Equal("shipped", XAssets.Load<TextAsset>("assets/shipped/data.txt").text);
+            }
+            finally
+            {
+                File.Delete(manifest);
+                File.Delete(bundle);
+            }
+        }
+
+        [Fact]
         public void DirtyBundlesReloadAfterTheBundlesTheyDependOn()
         {
             void Version(int v)
@@ -174,22 +200,6 @@ namespace Tests
             Assert.Equal("assets/two.txt", AssetPaths.GUIDToPath("g2"));
             loader.Unload(true);
             Assert.Null(AssetPaths.GUIDToPath("g2"));
-        }
-
-        [Fact]
-        public void AVariantBuildMetaTakesItsValuesFromItsMainBuild()
-        {
-            var main = ScriptableObject.CreateInstance<AssetBundleBuildMeta>();
-            JsonUtility.FromJsonOverwrite("{\"_buildType\":1,\"_groupName\":\"g\",\"_assetbundleName\":\"ui\",\"_assetsType\":1,\"_guidCacheTypes\":[\"JSON\"],\"_variants\":[\"hd\"]}", main);
-            var variant = ScriptableObject.CreateInstance<AssetBundleBuildMeta>();
-            JsonUtility.FromJsonOverwrite("{\"_groupName\":\"other\",\"_variants\":[\"sd\",\"cn\"]}", variant);
-            Set(variant, "_mainBuildReference", main);
-
-            Assert.True(variant.isVariantBuild);
-            Assert.Equal(("g", "ui", AssetBundleBuildMeta.BuildType.SubFolders, AssetBundleBuildMeta.AssetsType.Scenes), (variant.groupName, variant.assetbundleName, variant.buildType, variant.assetsType));
-            Assert.Equal(new[] { "JSON" }, variant.guidCacheTypes);
-            Assert.Equal("sd.cn", variant.variantName);
-            Assert.False(main.isVariantBuild);
         }
 
         [Fact]

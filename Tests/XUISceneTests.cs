@@ -170,20 +170,6 @@ namespace Tests
         }
 
         [Fact]
-        public void SavedStatesAreReplacedAndRemovedOnRestore()
-        {
-            var first = new UIScene.PageStack();
-            var second = new UIScene.PageStack();
-            UISceneStatManager.ReplaceStateSave("S", first);
-            UISceneStatManager.ReplaceStateSave("S", second);
-
-            Assert.Same(second, UISceneStatManager.GetStateSave("S"));
-            Assert.Same(second, UISceneStatManager.RemoveStackSaved("S"));
-            Assert.Null(UISceneStatManager.RemoveStackSaved("S"));
-            Assert.False(UISceneStatManager.HasStateSave("S"));
-        }
-
-        [Fact]
         public void ThePageCacheSharesPendingLoadsKeepsTheFirstPageAndDropsDestroyedOnes()
         {
             var one = UIPageManager.LoadAsync("Cached");

@@ -49,17 +49,20 @@ namespace MS.NativeDialog
             GUILayout.BeginArea(new Rect(Screen.width / 4f, Screen.height / 4f, Screen.width / 2f, Screen.height / 2f), GUIStyle.none);
             GUILayout.Label(options.title);
             GUILayout.Label(options.message);
-            _ = Choice(options.positiveLabel, options.onPositive)
-                || Choice(options.negativeLabel, options.onNegative)
-                || Choice(options.neutralLabel, options.onNeutral);
+            Choice(options.positiveLabel, options.onPositive);
+            Choice(options.negativeLabel, options.onNegative);
+            Choice(options.neutralLabel, options.onNeutral);
             GUILayout.EndArea();
         }
 
-        private bool Choice(string label, UnityAction action)
+        /// <summary>
+        /// Once a button has closed the dialog, the buttons after it are not drawn.
+        /// </summary>
+        private void Choice(string label, UnityAction action)
         {
-            if (string.IsNullOrEmpty(label) || !GUILayout.Button(label))
+            if (_closed || string.IsNullOrEmpty(label) || !GUILayout.Button(label))
             {
-                return false;
+                return;
             }
             _closed = true;
             Destroy(gameObject);
@@ -67,7 +70,6 @@ namespace MS.NativeDialog
             {
                 action();
             }
-            return true;
         }
     }
 }

@@ -15,11 +15,8 @@ namespace UnityEngine
 
     public enum SystemLanguage
     {
-        Afrikaans, Arabic, Basque, Belarusian, Bulgarian, Catalan, Chinese, Czech, Danish, Dutch, English,
-        Estonian, Faroese, Finnish, French, German, Greek, Hebrew, Hungarian, Icelandic, Indonesian, Italian,
-        Japanese, Korean, Latvian, Lithuanian, Norwegian, Polish, Portuguese, Romanian, Russian, SerboCroatian,
-        Slovak, Slovenian, Spanish, Swedish, Thai, Turkish, Ukrainian, Vietnamese, ChineseSimplified,
-        ChineseTraditional, Unknown,
+        English = 10,
+        Unknown = 42,
     }
 
     public static class Application
@@ -48,7 +45,8 @@ namespace UnityEngine
         public static string productName { get { return "Games"; } }
         public static string identifier { get { return "com.DefaultCompany.Games"; } }
 
-        /// <summary>The language of the machine's culture; English where the culture names none.</summary>
+        /// <summary>The language of the machine's culture; English where the culture names none, Unknown for
+        /// the languages that the packages do not name.</summary>
         public static SystemLanguage systemLanguage
         {
             get

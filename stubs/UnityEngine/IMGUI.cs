@@ -1,6 +1,6 @@
 // Stand-in for the Unity engine: the immediate-mode GUI (GUI, GUILayout, styles, skins, Event).
 // Nothing is drawn: each control is recorded with its kind, text or texture name and colour, and a
-// control that the host clicked reports the click in the frame's MouseUp pass. GUILayout places
+// control that the host clicked reports the click in the frame's MouseUp pass. GUILayout stacks
 // controls one after another in its areas and groups. Not Unity's code.
 using System;
 using System.Collections.Generic;
@@ -88,11 +88,11 @@ namespace UnityEngine
         public static Matrix4x4 matrix { get; set; } = Matrix4x4.identity;
         public static bool changed { get; set; }
 
-        public static bool Button(Rect position, string text) { return Imgui.Control("Button", text, position, null); }
-        public static bool Button(Rect position, Texture image, GUIStyle style) { return Imgui.Control("Button", Imgui.NameOf(image), position, style); }
-        public static bool Button(Rect position, GUIContent content, GUIStyle style) { return Imgui.Control("Button", content.text, position, style); }
-        public static void Box(Rect position, GUIContent content) { Imgui.Control("Box", content.text, position, null); }
-        public static void DrawTexture(Rect position, Texture image) { Imgui.Control("DrawTexture", Imgui.NameOf(image), position, null); }
+        public static bool Button(Rect position, string text) { return Imgui.Control("Button", text, null); }
+        public static bool Button(Rect position, Texture image, GUIStyle style) { return Imgui.Control("Button", Imgui.NameOf(image), style); }
+        public static bool Button(Rect position, GUIContent content, GUIStyle style) { return Imgui.Control("Button", content.text, style); }
+        public static void Box(Rect position, GUIContent content) { Imgui.Control("Box", content.text, null); }
+        public static void DrawTexture(Rect position, Texture image) { Imgui.Control("DrawTexture", Imgui.NameOf(image), null); }
     }
 
     public static class GUILayout
@@ -102,18 +102,21 @@ namespace UnityEngine
 
         public static bool Button(string text, params GUILayoutOption[] options)
         {
-            return Imgui.Control("Button", text, Imgui.Next(options), null);
+            Imgui.Next(options);
+            return Imgui.Control("Button", text, null);
         }
 
         public static bool Button(Texture image, GUIStyle style, params GUILayoutOption[] options)
         {
-            return Imgui.Control("Button", Imgui.NameOf(image), Imgui.Next(options), style);
+            Imgui.Next(options);
+            return Imgui.Control("Button", Imgui.NameOf(image), style);
         }
 
         /// <summary>A click flips the value and sets GUI.changed.</summary>
         public static bool Toggle(bool value, Texture image, GUIStyle style, params GUILayoutOption[] options)
         {
-            if (Imgui.Control(value ? "Toggle(on)" : "Toggle(off)", Imgui.NameOf(image), Imgui.Next(options), style))
+            Imgui.Next(options);
+            if (Imgui.Control(value ? "Toggle(on)" : "Toggle(off)", Imgui.NameOf(image), style))
             {
                 GUI.changed = true;
                 return !value;
@@ -123,17 +126,18 @@ namespace UnityEngine
 
         public static void Label(string text, params GUILayoutOption[] options)
         {
-            Imgui.Control("Label", text, Imgui.Next(options), null);
+            Imgui.Next(options);
+            Imgui.Control("Label", text, null);
         }
 
         public static void Space(float pixels) { Imgui.Advance(pixels); }
         public static void FlexibleSpace() { }
-        public static void BeginArea(Rect screenRect) { Imgui.Begin(screenRect.x, screenRect.y, screenRect.height, false); }
-        public static void BeginArea(Rect screenRect, GUIStyle style) { Imgui.Begin(screenRect.x, screenRect.y, screenRect.height, false); }
+        public static void BeginArea(Rect screenRect) { Imgui.Begin(screenRect.x, screenRect.y, screenRect.height); }
+        public static void BeginArea(Rect screenRect, GUIStyle style) { Imgui.Begin(screenRect.x, screenRect.y, screenRect.height); }
         public static void EndArea() { Imgui.End(); }
-        public static void BeginHorizontal() { Imgui.BeginGroup(true); }
+        public static void BeginHorizontal() { Imgui.BeginGroup(); }
         public static void EndHorizontal() { Imgui.End(); }
-        public static void BeginVertical() { Imgui.BeginGroup(false); }
+        public static void BeginVertical() { Imgui.BeginGroup(); }
         public static void EndVertical() { Imgui.End(); }
 
         /// <summary>As in Unity, the position is kept within the content measured in the last pass.</summary>
@@ -171,15 +175,13 @@ namespace UnityEngine.StandIn
         public string kind { get; internal set; }
         public string name { get; internal set; }
         public Color color { get; internal set; }
-        public Rect rect { get; internal set; }
     }
 
     internal static class Imgui
     {
         class Group
         {
-            public float x, y, height, cursor, extent;
-            public bool horizontal;
+            public float x, y, height, cursor;
             public (MonoBehaviour, int)? scrollView;
         }
 
@@ -200,13 +202,13 @@ namespace UnityEngine.StandIn
         }
 
         /// <summary>Records the control in the Repaint pass; true for the control the host clicked.</summary>
-        internal static bool Control(string kind, string name, Rect rect, GUIStyle style)
+        internal static bool Control(string kind, string name, GUIStyle style)
         {
             var type = Event.current.type;
             if (type == EventType.Repaint)
             {
                 var text = style == null ? Color.white : style.normal.textColor;
-                drawn.Add(new GuiControl { kind = kind, name = name, color = GUI.color * text, rect = rect });
+                drawn.Add(new GuiControl { kind = kind, name = name, color = GUI.color * text });
             }
             if (type == EventType.MouseUp && !clicked && name == clickName && kind != "Label" && kind != "Box" && kind != "DrawTexture")
             {
@@ -223,7 +225,7 @@ namespace UnityEngine.StandIn
         internal static void BeginCall()
         {
             groups.Clear();
-            Begin(0, 0, Screen.height, false);
+            Begin(0, 0, Screen.height);
             scrollViews = 0;
             GUI.color = Color.white;
             GUI.matrix = Matrix4x4.identity;
@@ -263,15 +265,15 @@ namespace UnityEngine.StandIn
             }
         }
 
-        internal static void Begin(float x, float y, float height, bool horizontal)
+        internal static void Begin(float x, float y, float height)
         {
-            groups.Push(new Group { x = x, y = y, height = height, horizontal = horizontal });
+            groups.Push(new Group { x = x, y = y, height = height });
         }
 
-        internal static void BeginGroup(bool horizontal, float offsetY = 0)
+        internal static void BeginGroup(float offsetY = 0)
         {
             var parent = groups.Peek();
-            Begin(parent.horizontal ? parent.x + parent.cursor : parent.x, (parent.horizontal ? parent.y : parent.y + parent.cursor) + offsetY, parent.height, horizontal);
+            Begin(parent.x, parent.y + parent.cursor + offsetY, parent.height);
         }
 
         internal static Vector2 BeginScrollView(Vector2 position)
@@ -279,7 +281,7 @@ namespace UnityEngine.StandIn
             var key = (script, scrollViews++);
             scrollContent.TryGetValue(key, out var content);
             position.y = Math.Clamp(position.y, 0, Math.Max(0, content - groups.Peek().height));
-            BeginGroup(false, -position.y);
+            BeginGroup(-position.y);
             groups.Peek().scrollView = key;
             return position;
         }
@@ -293,8 +295,7 @@ namespace UnityEngine.StandIn
             }
             if (groups.Count > 0)
             {
-                var parent = groups.Peek();
-                Advance(parent.horizontal == group.horizontal ? group.cursor : group.extent);
+                Advance(group.cursor);
             }
         }
 
@@ -303,29 +304,25 @@ namespace UnityEngine.StandIn
             groups.Peek().cursor += size;
         }
 
-        internal static Rect Next(GUILayoutOption[] options)
+        /// <summary>A layout control takes the height that its options give, 20 by default.</summary>
+        internal static void Next(GUILayoutOption[] options)
         {
-            float width = 100, height = 20;
+            float height = 20;
             foreach (var option in options)
             {
-                if (option.isWidth)
-                {
-                    width = option.value;
-                }
-                else
+                if (!option.isWidth)
                 {
                     height = option.value;
                 }
             }
-            return Next(width, height);
+            Advance(height);
         }
 
         internal static Rect Next(float width, float height)
         {
             var group = groups.Peek();
-            var rect = group.horizontal ? new Rect(group.x + group.cursor, group.y, width, height) : new Rect(group.x, group.y + group.cursor, width, height);
-            group.cursor += group.horizontal ? width : height;
-            group.extent = Math.Max(group.extent, group.horizontal ? height : width);
+            var rect = new Rect(group.x, group.y + group.cursor, width, height);
+            group.cursor += height;
             return rect;
         }
     }

@@ -158,19 +158,14 @@ namespace UnityEngine
         public static Quaternion identity { get { return new Quaternion(); } }
     }
 
-    /// <summary>Translation and scale; nothing in the packages rotates, so the rotation is not kept.</summary>
+    /// <summary>Nothing is drawn, so nothing reads a matrix: it keeps no values.</summary>
     public struct Matrix4x4
     {
-        Vector3 _position;
-        Vector3 _scale;
-
-        public static Matrix4x4 identity { get { return TRS(Vector3.zero, Quaternion.identity, Vector3.one); } }
+        public static Matrix4x4 identity { get { return new Matrix4x4(); } }
 
         public static Matrix4x4 TRS(Vector3 pos, Quaternion q, Vector3 s)
         {
-            return new Matrix4x4 { _position = pos, _scale = s };
+            return new Matrix4x4();
         }
-
-        public override string ToString() { return "T" + _position + " S" + _scale; }
     }
 }
