@@ -1,6 +1,8 @@
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.Linq;
+using System.Reflection;
 using MS.Rate;
 using MS.Rate.Examples;
 using UnityEngine;
@@ -58,6 +60,34 @@ namespace Tests
             prompt.onClick.Invoke();
             Host.Frame();
             Assert.Empty(Drawn());
+        }
+
+        [Fact]
+        public void TheDialogIsInThePlayersLanguageAndInEnglishWhereItHasNoFile()
+        {
+            var culture = CultureInfo.CurrentUICulture;
+            var cached = typeof(Locale).GetField("_default", BindingFlags.Static | BindingFlags.NonPublic);
+            try
+            {
+                CultureInfo.CurrentUICulture = new CultureInfo("fr-FR");
+                cached.SetValue(null, null);
+                var example = new GameObject("RateUsExample").AddComponent<RateUsExample>();
+                var prompt = example.promptButton = new GameObject("Prompt").AddComponent<Button>();
+                example.clearPrefsButton = new GameObject("Clear").AddComponent<Button>();
+                Host.Frame();
+                prompt.onClick.Invoke();
+                Host.Frame();
+                Assert.Equal(new[] { "Évaluer Games", "Si vous aimez Games, prendriez-vous un moment pour l'évaluer ? Merci !", "Oui, l'évaluer maintenant", "Non, merci", "iRateRemindButton" }, Drawn());
+
+                CultureInfo.CurrentUICulture = new CultureInfo("de-DE");
+                cached.SetValue(null, null);
+                Assert.Equal("Yes, rate it now", Locale.Default["iRateRateButton"]);
+            }
+            finally
+            {
+                CultureInfo.CurrentUICulture = culture;
+                cached.SetValue(null, null);
+            }
         }
 
         [Fact]

@@ -15,8 +15,11 @@ namespace UnityEngine
 
     public enum SystemLanguage
     {
-        English = 10,
-        Unknown = 42,
+        Afrikaans, Arabic, Basque, Belarusian, Bulgarian, Catalan, Chinese, Czech, Danish, Dutch, English,
+        Estonian, Faroese, Finnish, French, German, Greek, Hebrew, Hungarian, Icelandic, Indonesian, Italian,
+        Japanese, Korean, Latvian, Lithuanian, Norwegian, Polish, Portuguese, Romanian, Russian, SerboCroatian,
+        Slovak, Slovenian, Spanish, Swedish, Thai, Turkish, Ukrainian, Vietnamese, ChineseSimplified,
+        ChineseTraditional, Unknown,
     }
 
     public static class Application
@@ -46,7 +49,7 @@ namespace UnityEngine
         public static string identifier { get { return "com.DefaultCompany.Games"; } }
 
         /// <summary>The language of the machine's culture; English where the culture names none, Unknown for
-        /// the languages that the packages do not name.</summary>
+        /// a language that Unity does not name.</summary>
         public static SystemLanguage systemLanguage
         {
             get
