@@ -24,13 +24,22 @@ namespace Tests
             return Host.DrawnControls.Select(c => c.name).ToList();
         }
 
+        /// <summary>The example with its two buttons, started.</summary>
+        static RateUsExample StartExample()
+        {
+            var example = new GameObject("RateUsExample").AddComponent<RateUsExample>();
+            example.promptButton = new GameObject("Prompt").AddComponent<Button>();
+            example.clearPrefsButton = new GameObject("Clear").AddComponent<Button>();
+            Host.Frame();
+            return example;
+        }
+
         [Fact]
         public void ThePromptShowsTheLocalizedDialogAndRecordsTheAnswer()
         {
-            var example = new GameObject("RateUsExample").AddComponent<RateUsExample>();
-            var prompt = example.promptButton = new GameObject("Prompt").AddComponent<Button>();
-            var clear = example.clearPrefsButton = new GameObject("Clear").AddComponent<Button>();
-            Host.Frame();
+            var example = StartExample();
+            var prompt = example.promptButton;
+            var clear = example.clearPrefsButton;
 
             prompt.onClick.Invoke();
             Host.Frame();
@@ -71,11 +80,7 @@ namespace Tests
             {
                 CultureInfo.CurrentUICulture = new CultureInfo("fr-FR");
                 cached.SetValue(null, null);
-                var example = new GameObject("RateUsExample").AddComponent<RateUsExample>();
-                var prompt = example.promptButton = new GameObject("Prompt").AddComponent<Button>();
-                example.clearPrefsButton = new GameObject("Clear").AddComponent<Button>();
-                Host.Frame();
-                prompt.onClick.Invoke();
+                StartExample().promptButton.onClick.Invoke();
                 Host.Frame();
                 Assert.Equal(new[] { "Évaluer Games", "Si vous aimez Games, prendriez-vous un moment pour l'évaluer ? Merci !", "Oui, l'évaluer maintenant", "Non, merci", "iRateRemindButton" }, Drawn());
 
