@@ -13,6 +13,17 @@ namespace Tests
             public void OnParentCanvasSortingChanged() { calls++; }
         }
 
+        /// <summary>A listener that registers again when told, as one that looks up its canvas again.</summary>
+        class Reregistering : Callback, ICanvasSortingCallback
+        {
+            public Canvas canvas;
+            void ICanvasSortingCallback.OnParentCanvasSortingChanged()
+            {
+                OnParentCanvasSortingChanged();
+                UISortingLayerManager.Register(canvas, this);
+            }
+        }
+
         static Canvas NewCanvas(string name, int order)
         {
             var canvas = new GameObject(name).AddComponent<Canvas>();
@@ -91,6 +102,21 @@ namespace Tests
             UISortingLayerManager.Register(a, two);
             UISortingLayerManager.SetCanvasSortingDirty(a);
             Assert.Equal((1, 3), (one.calls, two.calls));
+        }
+
+        [Fact]
+        public void ACallbackThatRegistersAgainWhenToldLetsTheOthersBeTold()
+        {
+            var canvas = NewCanvas("A", 1);
+            var again = new Reregistering { canvas = canvas };
+            var other = new Callback();
+            UISortingLayerManager.Register(canvas, again);
+            UISortingLayerManager.Register(canvas, other);
+
+            UISortingLayerManager.SetCanvasSortingDirty(canvas);
+            UISortingLayerManager.SetCanvasSortingDirty(canvas);
+
+            Assert.Equal((2, 2), (again.calls, other.calls));
         }
     }
 }

@@ -112,6 +112,15 @@ namespace Tests
         }
 
         [Fact]
+        public void OnIosTheRateUrlIsTheAppStorePageOfTheConfiguredId()
+        {
+            Host.SetPlatform(RuntimePlatform.IPhonePlayer);
+            RateUs.Initialize(new RateUs.InitializeConfig { itunesAppId = "123456" });
+
+            Assert.StartsWith("http://itunes.apple.com/WebObjects/MZStore.woa/wa/viewContentsUserReviews?id=123456&", RateUs.rateUrl);
+        }
+
+        [Fact]
         public void LocaleGivesTheKeyForAMissingKey()
         {
             Assert.Equal("noSuchKey", Locale.Default["noSuchKey"]);

@@ -31,6 +31,21 @@ namespace Tests
         }
 
         [Fact]
+        public void AHandlerThatThrowsRejectsItsPromiseAndTheOtherHandlersStillRun()
+        {
+            var resolved = Promise.Resolve(1);
+            var failed = resolved.Then(v => throw new System.InvalidOperationException("handler failed"));
+            var next = resolved.Then(v => (int)v + 1);
+
+            Settle(failed);
+            Settle(next);
+
+            Assert.Equal(Promise.State.Rejected, failed.state);
+            Assert.IsType<System.InvalidOperationException>(failed.result);
+            Assert.Equal(2, next.result);
+        }
+
+        [Fact]
         public void RaceSettlesAsTheFirstTaskToSettle()
         {
             var won = Promise.Race(new Promise.PromiseTask[] { () => Promise.WaitSeconds(0.6f).Then(_ => "slow"), () => Promise.WaitSeconds(0.3f).Then(_ => "fast") });

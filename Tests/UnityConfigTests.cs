@@ -69,6 +69,18 @@ flavors:
         }
 
         [Fact]
+        public void EmptyValuesAndListsWithNullsMergePlaceholdersIndexMapListsAndListsReadTyped()
+        {
+            var reader = Load(Yaml.Replace("    channels: [web]\n", "    channels: [web]\n    a: {b: [x, y]}\n    cell: \"{flavor.properties.a.b[1]}\"\n    empty:\n    tags: [x, null]\n"))
+                .GetFlavorReader(new[] { "google", "debug" });
+
+            Assert.Equal("y", reader.GetProperty<string>("cell"));
+            Assert.Null(reader.GetProperty<string>("empty"));
+            Assert.Equal(new List<string> { "x", null }, reader.GetProperty<List<string>>("tags"));
+            Assert.Equal(new List<string> { "play", "web" }, reader.GetProperty<List<string>>("channels"));
+        }
+
+        [Fact]
         public void AKeyThatIsAMapInOneFlavorAndTextInAnotherFailsTheMerge()
         {
             var config = Load(Yaml.Replace("{host: play,", "{features: plain, host: play,"));

@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Reflection;
 using UnityEngine;
+using UnityEngine.Advertisements;
 using UnityEngine.StandIn;
 using UnityEngine.Events;
 using UnityEngine.UI;
@@ -43,6 +44,24 @@ namespace Tests
         public class FailingBanner : TestBanner
         {
             protected override void OnRequestLoad(string placementId, UnityAction<string> completeAction) { calls.Add("FailingBanner load"); completeAction("no fill"); }
+        }
+
+        /// <summary>Networks whose loads answer later, when the test calls what they hold.</summary>
+        public class LaterBanner : TestBanner
+        {
+            public static UnityAction<string> answer;
+            protected override void OnRequestLoad(string placementId, UnityAction<string> completeAction) { answer = completeAction; }
+        }
+
+        public class LaterRewardVideo : RewardVideoAdapter
+        {
+            public static UnityAction<string> answer;
+            public override bool IsReady(string placementId) { return false; }
+            protected override void OnActive() { }
+            protected override void OnDeactive() { }
+            protected override void OnInitialize() { }
+            protected override void OnRequestLoad(string placementId, UnityAction<string> completeAction) { answer = completeAction; }
+            protected override void OnRequestShow(string placementId, RewardVideoShowOption option) { }
         }
 
         [Fact]
@@ -123,6 +142,50 @@ namespace Tests
             Assert.Null(setting.GetRewardedAdUnitId("IosOnly"));
             Assert.Null(setting.GetBannerAdUnitId("Unknown"));
             Assert.Equal(new[] { "Error: doest not find adUnitId for placement IosOnly" }, logs);
+        }
+
+        [Fact]
+        public void OnAnIPhoneTheIosGameIdAndAdUnitIdsAreRead()
+        {
+            Host.SetPlatform(RuntimePlatform.IPhonePlayer);
+            var setting = ScriptableObject.CreateInstance<AdmobSetting>();
+            JsonUtility.FromJsonOverwrite(@"{""_testBannerAdsEnable"":false,""_bannerAds"":[{""_placementId"":""Banner"",""_platformSettings"":[{""_platform"":1,""_adUnitId"":""android""},{""_platform"":2,""_adUnitId"":""ios""}]}]}", setting);
+
+            Assert.Equal("3456790", UnityAdSetting.gameId);
+            Assert.Equal("ios", setting.GetBannerAdUnitId("Banner"));
+        }
+
+        [Fact]
+        public void AnAdapterActivatedWhileALoadIsPendingLetsItFinishAndJoinsTheNextLoad()
+        {
+            TestBanner.error = null;
+            XAdMediation.ActiveBannerAdapter<LaterBanner>();
+            XAdMediation.ActiveRewardVideoAdapter<LaterRewardVideo>();
+            string banner = "pending", reward = "pending";
+            XAdMediation.LoadBanner("P", err => banner = err);
+            XAdMediation.LoadRewardVideo("WatchAnswer", err => reward = err);
+
+            XAdMediation.ActiveBannerAdapter<TestBanner>();
+            XAdMediation.ActiveRewardVideoAdapter<UnityRewardVideoAdapter>();
+            LaterBanner.answer("no fill");
+            LaterRewardVideo.answer("no fill");
+
+            Assert.Equal(("load banner failed", "load reward video failed!"), (banner, reward));
+            XAdMediation.LoadBanner("P", err => banner = err);
+            LaterBanner.answer("no fill");
+            Assert.Null(banner);
+        }
+
+        [Fact]
+        public void AUnityAdsErrorFailsThePendingLoad()
+        {
+            XAdMediation.ActiveRewardVideoAdapter<UnityRewardVideoAdapter>();
+            Advertisement.Initialize(null, true, false);
+            string result = "pending";
+
+            XAdMediation.LoadRewardVideo("WatchAnswer", err => result = err);
+
+            Assert.Equal("load reward video failed!", result);
         }
 
         [Fact]

@@ -70,6 +70,22 @@ namespace Tests
         }
 
         [Fact]
+        public void AChannelWhoseSourceASceneLoadDestroyedPlaysOnANewOne()
+        {
+            var player = new SoundPlayer(new SoundPlayerConfig { loader = Clip });
+            player.Play("a", "bgm");
+            Object.Destroy(Object.FindObjectOfType<AudioSource>().gameObject);
+            Host.Frame();
+
+            player.Play("b", "bgm");
+
+            var bgm = Object.FindObjectOfType<AudioSource>();
+            Assert.Equal("AudioSouce(bgm)", bgm.name);
+            Assert.Equal("b", bgm.clip.name);
+            Assert.True(bgm.isPlaying);
+        }
+
+        [Fact]
         public void AReleasedSourceComesBackWithoutItsClipAndTheDefaultOneIsRemade()
         {
             var source = AudioSourcePool.Request();

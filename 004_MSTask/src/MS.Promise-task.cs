@@ -266,10 +266,19 @@ namespace MS.Task
         {
             return new Promise( (resolver) => {
 
+                // A handler that throws rejects the derived promise with the exception, as an
+                // action does in the constructor, and the other handlers still run.
                 Action callOnResolved = () => {
                     if( onSuccess != null )
                     {
-                        object result = onSuccess(_result);
+                        object result;
+                        try{
+                            result = onSuccess(_result);
+                        }catch(Exception e){
+                            Debug.LogException(e);
+                            resolver.Reject(e);
+                            return;
+                        }
                         ProcessCallbackResult(resolver, result, progressWeight);
                     }
                     else
@@ -280,7 +289,14 @@ namespace MS.Task
                 Action callOnReject = () => {
                     if (onError != null)
                     {
-                        object result = onError(_result);
+                        object result;
+                        try{
+                            result = onError(_result);
+                        }catch(Exception e){
+                            Debug.LogException(e);
+                            resolver.Reject(e);
+                            return;
+                        }
                         ProcessCallbackResult(resolver, result, progressWeight);
                     }
                     else resolver.Reject(_result);

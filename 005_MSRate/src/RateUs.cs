@@ -15,7 +15,8 @@ namespace MS.Rate
         private static string _itunesAppId;
 
         /// <summary>
-        /// Used whenever no rate URL has been set, on every platform.
+        /// Used whenever no rate URL has been set, on every platform but iOS, which takes the
+        /// App Store template with itunesAppId.
         /// </summary>
         private static string _androidDefaultRateUrl = "market://details?id=" + Application.identifier;
         private static string _iosRateUrlTemplate = "http://itunes.apple.com/WebObjects/MZStore.woa/wa/viewContentsUserReviews?id={0}&pageNumber=0&sortOrdering=2&type=Purple+Software&mt=8";
@@ -48,10 +49,15 @@ namespace MS.Rate
         {
             get
             {
-                // Setting rateUrl to null or empty falls back to the Android store URL.
+                // Setting rateUrl to null or empty falls back to the App Store URL on iOS and to the
+                // Android store URL elsewhere.
                 if (!string.IsNullOrEmpty(_rateUrl))
                 {
                     return _rateUrl;
+                }
+                else if (Application.platform == RuntimePlatform.IPhonePlayer)
+                {
+                    return string.Format(_iosRateUrlTemplate, _itunesAppId);
                 }
                 else
                 {

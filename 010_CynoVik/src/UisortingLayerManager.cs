@@ -88,9 +88,8 @@ namespace CynoVik
                 return;
             }
 
-            var callbacks = _dirtyMap[canvas];
-            // A callback that registers or unregisters during this loop changes the set, and the
-            // enumeration then throws InvalidOperationException.
+            // A copy is walked, so a callback may register or unregister during this loop.
+            var callbacks = new List<ICanvasSortingCallback>(_dirtyMap[canvas]);
             foreach (var callback in callbacks)
             {
                 callback.OnParentCanvasSortingChanged();

@@ -178,21 +178,16 @@ namespace UnityConfig
         public static bool IsArray(string input, out string varName, out List<int> indexes)
         {
             // Each index group captures one digit, so the index values are limited to 0 to 9.
-            var regex = new System.Text.RegularExpressions.Regex(@"([a-zA-Z0-9_].+?)(\[(\d)\])+");
+            var regex = new System.Text.RegularExpressions.Regex(@"([a-zA-Z0-9_].*?)(\[(\d)\])+");
             var match = regex.Match(input);
             if (match.Success)
             {
                 varName = match.Groups[1].Value.ToString();
                 indexes = new List<int>();
-                for (int i = 2; i < match.Groups.Count; i++)
+                // Group 3 holds one capture per bracket, in order, so "a[1][2]" gives 1 and 2.
+                foreach (System.Text.RegularExpressions.Capture capture in match.Groups[3].Captures)
                 {
-                    // Only odd-numbered groups contain the digit inside the brackets; group 2
-                    // includes the brackets.
-                    if (i % 2 == 1)
-                    {
-                        int index = int.Parse(match.Groups[i].ToString());
-                        indexes.Add(index);
-                    }
+                    indexes.Add(int.Parse(capture.Value));
                 }
                 return true;
             }
@@ -237,17 +232,26 @@ namespace UnityConfig
                 // Array
                 if (indexes != null)
                 {
-                    var p = refObj.GetType().GetProperty(name);
-                    if (p == null)
+                    // In the property map the name is a key, as below; elsewhere it is a property.
+                    if (refObj is IDictionary map && map.Contains(name))
                     {
-                        throw new Exception("Can not find prop:" + name);
+                        refObj = map[name];
+                    }
+                    else
+                    {
+                        var p = refObj.GetType().GetProperty(name);
+                        if (p == null)
+                        {
+                            throw new Exception("Can not find prop:" + name);
+                        }
+
+                        refObj = p.GetValue(refObj, null);
                     }
 
-                    refObj = p.GetValue(refObj, null);
-
+                    // Arrays and YAML lists (List<object>) are both IList.
                     foreach (var index in indexes)
                     {
-                        refObj = ((Array)refObj).GetValue(index);
+                        refObj = ((IList)refObj)[index];
                     }
                 }
                 // Dictionary
@@ -321,12 +325,12 @@ namespace UnityConfig
             if (_mergedFlavor.properties.ContainsKey(key))
             {
                 var rawValue = _mergedFlavor.properties[key];
-                if (typeof(T) == typeof(string))
+                if (typeof(T) == typeof(string) && rawValue != null)
                 {
                     rawValue = ReplaceDynamicValue((string)rawValue);
                 }
 
-                return (T)Convert.ChangeType(rawValue, typeof(T));
+                return (T)FlavorUtil.Convert(rawValue, typeof(T));
             }
             else
             {
@@ -532,7 +536,7 @@ namespace UnityConfig
         /// Lists and string-keyed dictionaries are converted element by element so nested YAML
         /// values become the requested generic types; other types fall back to Convert.ChangeType.
         /// </summary>
-        private static object Convert(object value, Type targetType)
+        internal static object Convert(object value, Type targetType)
         {
             if (targetType.IsGenericType)
             {
@@ -598,7 +602,11 @@ namespace UnityConfig
             List<System.Object> copied = new List<System.Object>();
             foreach (var e in list)
             {
-                if (e.GetType() == typeof(Dictionary<object, object>))
+                if (e == null)
+                {
+                    copied.Add(e);
+                }
+                else if (e.GetType() == typeof(Dictionary<object, object>))
                 {
                     copied.Add(Clone((Dictionary<object, object>)e));
                 }
@@ -642,6 +650,10 @@ namespace UnityConfig
 
         private static object CloneIfNeed(System.Object value)
         {
+            if (value == null)
+            {
+                return null;
+            }
             if (value.GetType() == typeof(Dictionary<object, object>))
             {
                 value = Clone((Dictionary<object, object>)value);

@@ -41,8 +41,8 @@ namespace XAds.Admob
         public string placementId { get { return _placementId; } }
 
         /// <summary>
-        /// Always picks the Android entry and ignores any iOS entry. Returns null when the list has
-        /// no Android entry.
+        /// Picks the first entry of the running platform, AdmobSetting.platform. Returns null when
+        /// the list has none.
         /// </summary>
         public PlatformSetting currentPlatformSetting
         {
@@ -50,7 +50,7 @@ namespace XAds.Admob
             {
                 foreach (var setting in _platformSettings)
                 {
-                    if (setting.platform == Platform.Android)
+                    if (setting.platform == AdmobSetting.platform)
                     {
                         return setting;
                     }
@@ -72,8 +72,8 @@ namespace XAds.Admob
         public string placementId { get { return _placementId; } }
 
         /// <summary>
-        /// Same lookup as the rewarded placement: the first Android entry wins and null means none
-        /// is configured.
+        /// Same lookup as the rewarded placement: the first entry of the platform wins and null
+        /// means none is configured.
         /// </summary>
         public PlatformSetting currentPlatformSetting
         {
@@ -81,7 +81,7 @@ namespace XAds.Admob
             {
                 foreach (var setting in _platformSettings)
                 {
-                    if (setting.platform == Platform.Android)
+                    if (setting.platform == AdmobSetting.platform)
                     {
                         return setting;
                     }
@@ -95,9 +95,9 @@ namespace XAds.Admob
     public class AdmobSetting : XAds.Mediation.BaseAdModuleSetting<AdmobSetting>
     {
         /// <summary>
-        /// A compile-time constant, so callers that read it get the value baked in at build.
+        /// iOS on an iPhone player, Android on every other platform.
         /// </summary>
-        public const Platform platform = Platform.Android;
+        public static Platform platform => Application.platform == RuntimePlatform.IPhonePlayer ? Platform.iOS : Platform.Android;
         public const string TEST_REWARDED_AD_UNIT_ID = "ca-app-pub-3940256099942544/5224354917";
         public const string TEST_BANNER_AD_UNIT_AD = "ca-app-pub-3940256099942544/6300978111";
 
@@ -132,8 +132,8 @@ namespace XAds.Admob
         }
 
         /// <summary>
-        /// Returns null for an empty list, or for a placement with no Android setting. The test ID
-        /// is returned only when such a setting exists.
+        /// Returns null for an empty list, or for a placement with no setting for the platform. The
+        /// test ID is returned only when such a setting exists.
         /// </summary>
         public string GetRewardedAdUnitId(string placementId)
         {

@@ -24,10 +24,9 @@ namespace XAds.Unity
         }
 
         /// <summary>
-        /// The platform is fixed to Android regardless of the build target, so only the Android
-        /// entry in the list is ever read.
+        /// iOS on an iPhone player, Android on every other platform.
         /// </summary>
-        public static readonly Platform currentPlatform = Platform.Android;
+        public static Platform currentPlatform => Application.platform == RuntimePlatform.IPhonePlayer ? Platform.iOS : Platform.Android;
         public static string gameId
         {
             get

@@ -89,9 +89,18 @@ namespace XAds.Unity
             }
         }
 
+        /// <summary>
+        /// The error names no placement, so every pending load fails with its message.
+        /// </summary>
         public void OnUnityAdsDidError(string message)
         {
             Debug.Log(message);
+            var actions = new List<UnityAction<string>>(_loadCompleteActions.Values);
+            _loadCompleteActions.Clear();
+            foreach (var action in actions)
+            {
+                action.Invoke(message);
+            }
         }
 
         public void OnUnityAdsDidStart(string placementId)

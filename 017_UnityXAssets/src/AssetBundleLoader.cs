@@ -116,7 +116,7 @@ namespace Unity.XAssets
             {
                 return Promise.Reject("unknown assetbundle for :" + assetPath);
             }
-            return _enabledLoaders[bundleName].LoadAssetPromise(assetPath, type);
+            return _enabledLoaders[bundleName].LoadAssetPromise(assetPath.ToLower(), type);
         }
         #endregion
 
@@ -396,11 +396,16 @@ namespace Unity.XAssets
         }
 
         /// <summary>
-        /// The try only covers starting the coroutine; the exception thrown inside _LoadAssetAsync
-        /// happens later, while the coroutine runs, so it is not caught here.
+        /// A bundle not loaded rejects here. The try only covers starting the coroutine; an
+        /// exception thrown inside _LoadAssetAsync happens later, while the coroutine runs, so it
+        /// is not caught here.
         /// </summary>
         public Promise LoadAssetPromise(string assetPath, System.Type type)
         {
+            if (_raw == null)
+            {
+                return Promise.Reject("AssetBundle has not been loaded : " + name);
+            }
             return new Promise((resolver) =>
             {
                 try
@@ -556,6 +561,7 @@ namespace Unity.XAssets
                     if (string.IsNullOrEmpty(requestObject.error) == false)
                     {
                         Debug.LogErrorFormat("Load failed! {0},\n{1}", url, requestObject.error);
+                        requestObject.Dispose();
                         continue;
                     }
 
@@ -570,6 +576,7 @@ namespace Unity.XAssets
 
                     //请求完成后，需要断开对对象的引用，否则会发生Unload Assetbundle对象时会连带Unload此对象
                     //这句话很重要，在开启AB加载文件校验时，这行代码替换LoadFromCacheOrDownload接口加载过程中Unload(true)
+                    requestObject.Dispose();
                     requestObject = null;
                 }
                 //当载入AssetBundle失败时，说明当前版本配置的url还不能使用，需要继续请求其它配置的URL地址

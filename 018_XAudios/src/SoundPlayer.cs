@@ -98,15 +98,15 @@ namespace XAudios {
             }
 
             AudioSource source = null;
-            // A channel keeps one source for the player's lifetime; playing again on it replaces
-            // the clip and restarts.
-            if (_channelAudioSources.ContainsKey(channelID)) {
+            // A channel keeps one source until a scene load destroys it; playing again on it
+            // replaces the clip and restarts.
+            if (_channelAudioSources.ContainsKey(channelID) && _channelAudioSources[channelID]) {
                 source = _channelAudioSources[channelID];
             } else {
                 // Channel sources come from the pool but are not released here, even after Stop.
                 source = AudioSourcePool.Request();
                 source.gameObject.name = "AudioSouce(" + channelID + ")";
-                _channelAudioSources.Add(channelID, source);
+                _channelAudioSources[channelID] = source;
             }
             source.clip = clip;
             source.Play();

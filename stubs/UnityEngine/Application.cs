@@ -36,7 +36,8 @@ namespace UnityEngine
         }
 
         public static bool isPlaying { get { return true; } }
-        public static RuntimePlatform platform { get { return RuntimePlatform.LinuxPlayer; } }
+        /// <summary>A Linux player unless the host says otherwise.</summary>
+        public static RuntimePlatform platform { get; internal set; } = RuntimePlatform.LinuxPlayer;
 
         /// <summary>The StreamingAssets folder of the player: in the program's output folder.</summary>
         public static string streamingAssetsPath

@@ -270,7 +270,7 @@ namespace UnityEngine
     }
 
     /// <summary>Serves file URLs (file://...) and paths; the request finishes in the frame after it was made.</summary>
-    public class WWW
+    public class WWW : IDisposable
     {
         readonly int _frame = Engine.frame;
         readonly string _url;
@@ -304,6 +304,11 @@ namespace UnityEngine
 
         public static WWW LoadFromCacheOrDownload(string url, Hash128 hash) { return new WWW(url, "hash " + hash); }
         public static WWW LoadFromCacheOrDownload(string url, int version) { return new WWW(url, "version " + version); }
+
+        /// <summary>Nothing native is held here; the bundle read from the request stays usable.</summary>
+        public void Dispose()
+        {
+        }
 
         public bool isDone { get { return Engine.frame > _frame; } }
         public float progress { get { return isDone ? 1 : 0; } }

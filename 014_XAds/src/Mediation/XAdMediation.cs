@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Linq;
 using UnityEngine.Events;
 
 namespace XAds.Mediation {
@@ -70,10 +71,11 @@ namespace XAds.Mediation {
         /// <summary>
         /// Tries active adapters one after another in dictionary order. Each failure callback
         /// advances the same enumerator, so adapters are tried sequentially, never in parallel. One
-        /// already ready ends the chain with success without loading.
+        /// already ready ends the chain with success without loading. The chain walks a copy, so an
+        /// adapter activated meanwhile does not break it.
         /// </summary>
         public static void LoadRewardVideo(string placementId, UnityAction<string> completeAction = null) {
-            var enumerator = _rewardVideoAdapterDict.GetEnumerator();
+            var enumerator = _rewardVideoAdapterDict.ToList().GetEnumerator();
             UnityAction step = default;
             step = () => {
                 // All adapters exhausted. The failure message is logged only when a callback is
@@ -229,9 +231,10 @@ namespace XAds.Mediation {
             }
 
             // Added before the chain starts and removed on both success and exhaustion, so a later
-            // call can retry.
+            // call can retry. The chain walks a copy, so an adapter activated meanwhile does not
+            // break it.
             _loadingBannerPlacements.Add(placementId);
-            var enumerator = _bannerAdapterDict.GetEnumerator();
+            var enumerator = _bannerAdapterDict.ToList().GetEnumerator();
             UnityAction stepLoad = default;
             stepLoad = () => {
                 if (!enumerator.MoveNext()) {

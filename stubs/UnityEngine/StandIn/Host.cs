@@ -12,7 +12,7 @@ namespace UnityEngine.StandIn
 
         /// <summary>Ends the play session and starts a new one: scripts get OnApplicationQuit, every
         /// object is destroyed, and time, input, PlayerPrefs, loaded resources, the download cache, the
-        /// master volume, the screen size and the layer names start again.</summary>
+        /// master volume, the screen size, the platform and the layer names start again.</summary>
         public static void Reset()
         {
             foreach (var b in Engine.behaviours.ToArray())
@@ -42,6 +42,7 @@ namespace UnityEngine.StandIn
             Imgui.drawn.Clear();
             Imgui.scrollContent.Clear();
             SetScreenSize(854, 480);
+            Application.platform = RuntimePlatform.LinuxPlayer;
             LayerMask.SetBuiltInNames();
             PlayerPrefs.values.Clear();
             Resources.loaded.Clear();
@@ -116,6 +117,12 @@ namespace UnityEngine.StandIn
         public static void SetLayerName(int layer, string name)
         {
             LayerMask.names[layer] = name;
+        }
+
+        /// <summary>The platform the player runs on, as Application.platform reports it.</summary>
+        public static void SetPlatform(RuntimePlatform platform)
+        {
+            Application.platform = platform;
         }
 
         public static void SetScreenSize(int width, int height)
