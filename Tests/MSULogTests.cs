@@ -2,6 +2,7 @@ using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Reflection;
+using System.Threading.Tasks;
 using MS.ULog;
 using UnityEngine;
 using UnityEngine.EventSystems;
@@ -209,6 +210,32 @@ namespace Tests
                     var first = Enumerable.Range(0, 3).Select(ULogCache.GetCondition).ToArray();
                     Assert.Equal(keep ? new[] { "first error", "Exception: second", "log 2" } : new[] { "log 0", "log 1", "log 2" }, first);
                 }
+            }
+            finally
+            {
+                ULogCache.Enable = false;
+            }
+        }
+
+        [Fact]
+        public void LogsFromManyThreadsAreCachedWhole()
+        {
+            try
+            {
+                ULogCache.Enable = true;
+                // What the engine does with logs from worker threads: it raises the threaded event on them.
+                var raise = (Application.LogCallback)typeof(Application).GetField("logMessageReceivedThreaded", BindingFlags.NonPublic | BindingFlags.Static).GetValue(null);
+                ULogCache.Clear();
+                Parallel.For(0, 4, thread =>
+                {
+                    for (int i = 0; i < 100000; i++)
+                    {
+                        raise(i % 2 == 0 ? "log" : "warning", "", i % 2 == 0 ? LogType.Log : LogType.Warning);
+                    }
+                });
+
+                Assert.Equal(501, ULogCache.Count);
+                Assert.All(Enumerable.Range(0, ULogCache.Count), i => Assert.Equal(ULogCache.GetLogType(i) == LogType.Log ? "log" : "warning", ULogCache.GetCondition(i)));
             }
             finally
             {

@@ -134,6 +134,21 @@ namespace Tests
         }
 
         [Fact]
+        public void APageThatDoesNotLoadGivesTouchBackAndLetsLaterCallsRun()
+        {
+            var eventSystem = new GameObject("EventSystem").AddComponent<EventSystem>();
+            var main = Scene("Main", new GameObject("Canvas").AddComponent<Canvas>().transform);
+
+            var missing = To(main, "Missing");
+            Assert.True(Host.RunUntil(() => missing.state != Promise.State.Pending));
+            Assert.Equal(Promise.State.Rejected, missing.state);
+            Assert.True(eventSystem.enabled);
+            Wait(To(main, "Shop"));
+
+            Assert.Equal("Home- Shop+*", Pages(main));
+        }
+
+        [Fact]
         public void DestroyingARefusedDuplicateSceneKeepsTheRegisteredOne()
         {
             var canvas = new GameObject("Canvas").AddComponent<Canvas>();
@@ -186,6 +201,10 @@ namespace Tests
 
             Object.Destroy(page.gameObject);
             Host.Frame();
+            Assert.Null(UIPageManager.Get("Cached"));
+            var again = UIPageManager.LoadAsync("Cached");
+            Wait(again);
+            ((UIPage)again.result).Destroy();
             Assert.Null(UIPageManager.Get("Cached"));
             var missing = UIPageManager.LoadAsync("Missing");
             Host.RunUntil(() => missing.state != Promise.State.Pending);

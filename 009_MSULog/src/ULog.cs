@@ -28,7 +28,7 @@ namespace MS.ULog
 
             public string outputFormat { get; set; }
 
-            static string TS_FORMAT = "hh:mm:ss";
+            static string TS_FORMAT = "HH:mm:ss";
             static string timestamp
             {
                 get 

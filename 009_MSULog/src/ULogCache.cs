@@ -14,6 +14,11 @@ namespace MS.ULog
         private static List<string> _conditions = new List<string>();
         private static List<string> _stackTraces = new List<string>();
         private static List<LogType> _logTypes = new List<LogType>();
+        /// <summary>
+        /// Logs come from any thread, so adding, evicting, clearing and the text copy hold this
+        /// lock.
+        /// </summary>
+        private static readonly object _lock = new object();
 
         public static int Count
         {
@@ -55,14 +60,17 @@ namespace MS.ULog
 
         public static void Clear()
         {
-            _logTypes.Clear();
-            _conditions.Clear();
-            _stackTraces.Clear();
-            _hasError = false;
-            _hasWarning = false;
-            // The scan position must return to 0 because the indices it skipped no longer exist
-            // after clearing.
-            _nextToBeRemoveLogIndex = 0;
+            lock (_lock)
+            {
+                _logTypes.Clear();
+                _conditions.Clear();
+                _stackTraces.Clear();
+                _hasError = false;
+                _hasWarning = false;
+                // The scan position must return to 0 because the indices it skipped no longer
+                // exist after clearing.
+                _nextToBeRemoveLogIndex = 0;
+            }
         }
 
         public static bool keepErrorLog { get; set; }
@@ -121,8 +129,7 @@ namespace MS.ULog
                 _enable = value;
                 if (value)
                 {
-                    // The threaded callback can run off the main thread, and the lists it writes
-                    // to are not locked.
+                    // The threaded callback can run off the main thread, so it takes the lock.
                     Application.logMessageReceivedThreaded += OnReceiveLog;
                 }
                 else
@@ -133,42 +140,48 @@ namespace MS.ULog
         }
         static void OnReceiveLog(string condition, string stackTrace, LogType type)
         {
-            // Uses a strict comparison, so the cache settles at _maxCacheCount + 1 entries (501):
-            // one is evicted for each one added.
-            if (_logTypes.Count > _maxCacheCount)
+            lock (_lock)
             {
-                var removeIndex = CalculateToBeRemoveLogIndex();
-                _logTypes.RemoveAt(removeIndex);
-                _conditions.RemoveAt(removeIndex);
-                _stackTraces.RemoveAt(removeIndex);
-            }
+                // Uses a strict comparison, so the cache settles at _maxCacheCount + 1 entries
+                // (501): one is evicted for each one added.
+                if (_logTypes.Count > _maxCacheCount)
+                {
+                    var removeIndex = CalculateToBeRemoveLogIndex();
+                    _logTypes.RemoveAt(removeIndex);
+                    _conditions.RemoveAt(removeIndex);
+                    _stackTraces.RemoveAt(removeIndex);
+                }
 
-            _logTypes.Add(type);
-            _conditions.Add(condition);
-            _stackTraces.Add(stackTrace);
-            if (type == LogType.Warning)
-            {
-                _hasWarning = true;
-            }
-            // Error, Assert and Exception entries all turn the console button red.
-            if (type == LogType.Error || type == LogType.Assert || type == LogType.Exception)
-            {
-                _hasError = true;
+                _logTypes.Add(type);
+                _conditions.Add(condition);
+                _stackTraces.Add(stackTrace);
+                if (type == LogType.Warning)
+                {
+                    _hasWarning = true;
+                }
+                // Error, Assert and Exception entries all turn the console button red.
+                if (type == LogType.Error || type == LogType.Assert || type == LogType.Exception)
+                {
+                    _hasError = true;
+                }
             }
         }
 
         public static string ToPlainText()
         {
             var builder = new StringBuilder();
-            for (var i = 0; i < Count; ++i)
+            lock (_lock)
             {
-                var logType = GetLogType(i);
-                var condition = GetCondition(i);
-                var stackTraces = GetStackTraces(i);
+                for (var i = 0; i < Count; ++i)
+                {
+                    var logType = GetLogType(i);
+                    var condition = GetCondition(i);
+                    var stackTraces = GetStackTraces(i);
 
-                builder.AppendLine($"[{logType.ToString()}]");
-                builder.AppendLine(condition);
-                builder.AppendLine(stackTraces);
+                    builder.AppendLine($"[{logType.ToString()}]");
+                    builder.AppendLine(condition);
+                    builder.AppendLine(stackTraces);
+                }
             }
 
             return builder.ToString();

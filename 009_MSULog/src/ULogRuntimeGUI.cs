@@ -225,20 +225,20 @@ namespace MS.ULog
         private int _frameCount;
 
         /// <summary>
-        /// Keys A, W and E emit test log, warning and error messages from every build this
-        /// component is in.
+        /// Keys A, W and E emit test log, warning and error messages in the editor and in
+        /// development builds.
         /// </summary>
         void Update()
         {
-            if (Input.GetKeyDown(KeyCode.A))
+            if (Debug.isDebugBuild && Input.GetKeyDown(KeyCode.A))
             {
                 Debug.Log("Test:" + Time.time);
             }
-            if (Input.GetKeyDown(KeyCode.W))
+            if (Debug.isDebugBuild && Input.GetKeyDown(KeyCode.W))
             {
                 Debug.LogWarning("Test:" + Time.time);
             }
-            if (Input.GetKeyDown(KeyCode.E))
+            if (Debug.isDebugBuild && Input.GetKeyDown(KeyCode.E))
             {
                 Debug.LogError("Test:" + Time.time);
             }

@@ -81,13 +81,14 @@ namespace XUI {
         }
 
         /// <summary>
-        /// Unity's overloaded null check catches destroyed pages; their stale entries are dropped
-        /// here and null is returned.
+        /// Unity's overloaded null check catches destroyed pages, and aboutToDestroy the pages that
+        /// Destroy() removes at the end of the frame; their stale entries are dropped here and null
+        /// is returned.
         /// </summary>
         public static UIPage Get( string panelName ) {
             if (_cachedPages.ContainsKey (panelName)) {
                 UIPage panel = _cachedPages [panelName];
-                if (panel) {
+                if (panel && !panel.aboutToDestroy) {
                     return panel;
                 } else {
                     _cachedPages.Remove (panelName);

@@ -551,7 +551,7 @@ namespace XUI
             runningPromise = runningPromise.Then(_ =>
                 {
                     return _InitializeIfNot();
-                })
+                }, _ => _InitializeIfNot())
                 .Then(_ =>
                {
                    var current = this._currentPageNode;
@@ -702,8 +702,8 @@ namespace XUI
             {
                 var pageRes = res as UIPage;
 
-                // The page type comes from the loaded page, so a load that gives no UIPage throws
-                // here after Before was raised, and the matching After is never sent.
+                // The page type comes from the loaded page; a load that gives no UIPage rejects
+                // and is answered by the error handler below.
                 _pageStack.Push(toPageName, pageRes.pageType);
 
                 // A full-screen page hides the whole previous node; a dialog leaves the pages
@@ -743,13 +743,20 @@ namespace XUI
                        , toPageName, fromPageName, options);
                 _InvokePageTransitionEvent(endArgs);
                 return pageRes;
+            }, err =>
+            {
+                // A load that gives no page still raises After, so touch input comes back.
+                _InvokePageTransitionEvent(new SceneTransactionEventArgs(PageTransactionType.To
+                    , PageTransactionMoment.After, name, toPageName, fromPageName, options));
+                return Promise.Reject(err);
             });
         }
 
         private Promise _runningPromise;
         /// <summary>
         /// Tail of the queue of navigation calls; each public call chains onto it and replaces it,
-        /// so calls run one after another.
+        /// so calls run one after another. Each starts whether the call before it resolved or
+        /// failed.
         /// </summary>
         private Promise runningPromise
         {
@@ -779,7 +786,7 @@ namespace XUI
             runningPromise = runningPromise.Then(_ =>
              {
                  return _InitializeIfNot();
-             })
+             }, _ => _InitializeIfNot())
              .Then(_ => 
              {
                  return _InternalToPageAsync(options);
@@ -984,7 +991,7 @@ namespace XUI
             runningPromise = runningPromise.Then(_ =>
             {
                 return _InitializeIfNot();
-            }).Then(_ =>
+            }, _ => _InitializeIfNot()).Then(_ =>
             {
                 return _InternalBackAsync();
             });
@@ -1003,7 +1010,7 @@ namespace XUI
             runningPromise = runningPromise.Then(_ =>
              {
                  return _InitializeIfNot();
-             })
+             }, _ => _InitializeIfNot())
             .Then(_ =>
 
              {

@@ -157,7 +157,7 @@ namespace XUI
             else if (c1Camera != c2Camera)
             {
                 // Only the sign is used, so a depth gap of 0.5 still counts as 1.
-                return ((int)Mathf.Sign((float)(c1Camera.depth - c2Camera.depth)));
+                return c1Camera.depth.CompareTo(c2Camera.depth);
             }
 
             var r = c1.sortingOrder - c2.sortingOrder;

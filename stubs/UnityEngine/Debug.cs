@@ -17,6 +17,9 @@ namespace UnityEngine
 
     public static class Debug
     {
+        /// <summary>The stand-in runs as a development build.</summary>
+        public static bool isDebugBuild { get { return true; } }
+
         public static void Log(object message) { Write(LogType.Log, message); }
         public static void Log(object message, Object context) { Write(LogType.Log, message); }
         public static void LogFormat(string format, params object[] args) { Write(LogType.Log, string.Format(format, args)); }
