@@ -223,11 +223,11 @@ namespace MS.Task
         // 用执行futher时传入的权重计算出Promise实际进度
         int MergeProgress(int progress, int weight)
         {
-            int windage = 100 + weight;
+            int totalWeight = 100 + weight;
             // Weighted average of this promise's own progress (weight 100) and the follow-up's
             // progress (weight progressWeight). Example: _progress 100, progress 50, weight 100
             // gives (10000 + 5000) / 200 = 75. With weight 0 the result is just _progress.
-            return Mathf.FloorToInt((_progress * 100 + progress * weight) / windage);
+            return Mathf.FloorToInt((_progress * 100 + progress * weight) / totalWeight);
         }
         
         // 处理callback返回值是Promise相关的

@@ -8,7 +8,7 @@ namespace MS.Rate
     {
 
         private const string PREFS_KEY_DECLINE = "rateus.decline";
-        private const string PREFS_KEY_REMINE_TIME = "rateus.remindtime";
+        private const string PREFS_KEY_REMIND_TIME = "rateus.remindtime";
         private const string PREFS_KEY_RATED = "rateus.rated";
 
         private static string _rateUrl;
@@ -94,7 +94,7 @@ namespace MS.Rate
         {
             PlayerPrefs.DeleteKey(PREFS_KEY_DECLINE);
             PlayerPrefs.DeleteKey(PREFS_KEY_RATED);
-            PlayerPrefs.DeleteKey(PREFS_KEY_REMINE_TIME);
+            PlayerPrefs.DeleteKey(PREFS_KEY_REMIND_TIME);
             _nextRemindTime = DateTime.MinValue;
         }
 
@@ -136,7 +136,7 @@ namespace MS.Rate
                 // and then cached.
                 if (_nextRemindTime == DateTime.MinValue)
                 {
-                    string remindTimeStr = PlayerPrefs.GetString(PREFS_KEY_REMINE_TIME, "");
+                    string remindTimeStr = PlayerPrefs.GetString(PREFS_KEY_REMIND_TIME, "");
                     if (string.IsNullOrEmpty(remindTimeStr))
                     {
                         // With no stored time, one hour ago is used so the first check is already
@@ -165,7 +165,7 @@ namespace MS.Rate
                 _nextRemindTime = value;
                 // Written as a decimal string because PlayerPrefs has no 64-bit integer setter.
                 Int64 remindTime = nextRemindTime.ToBinary();
-                PlayerPrefs.SetString(PREFS_KEY_REMINE_TIME, remindTime.ToString());
+                PlayerPrefs.SetString(PREFS_KEY_REMIND_TIME, remindTime.ToString());
             }
         }
 

@@ -202,8 +202,8 @@ namespace MS.ULog
                 GUILayout.FlexibleSpace();
                 if (_printFPS)
                 {
-                    var pFS = CalculateFPS();
-                    GUILayout.Label("FPS:" + pFS);
+                    var fps = CalculateFPS();
+                    GUILayout.Label("FPS:" + fps);
                 }
                 GUILayout.EndVertical();
                 GUILayout.EndArea();

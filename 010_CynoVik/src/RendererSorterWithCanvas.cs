@@ -39,10 +39,10 @@ namespace CynoVik
 
             // Without a Renderer only the fields change. When disabled, the renderer falls back to
             // layer 0, order 0, and the fields keep their values for the next enable.
-            if (psr)
+            if (targetRenderer)
             {
-                psr.sortingLayerID = enabled ? _sortingLayer : 0;
-                psr.sortingOrder = enabled ? _sortingOrder : 0;
+                targetRenderer.sortingLayerID = enabled ? _sortingLayer : 0;
+                targetRenderer.sortingOrder = enabled ? _sortingOrder : 0;
             }
         }
 
@@ -114,7 +114,7 @@ namespace CynoVik
             UpdateSortingLayer();
         }
 
-        Renderer psr
+        Renderer targetRenderer
         {
             get
             {

@@ -453,31 +453,31 @@ namespace UnityConfig
 
         public static FlavorReader CreateFlavorReader(Flavor[] flavors, string[] variantNames, Flavor defaultFlavor = null)
         {
-            List<Flavor> avariableFlavors = null;
+            List<Flavor> availableFlavors = null;
 
             if (flavors != null)
             {
                 // A flavor matches when every dimension agrees or either side is null at that
                 // position.
-                avariableFlavors = flavors.Where(flavor => { return FlavorUtil.IsVariantNamesMatch(variantNames, flavor.variantNames); }).ToList();
+                availableFlavors = flavors.Where(flavor => { return FlavorUtil.IsVariantNamesMatch(variantNames, flavor.variantNames); }).ToList();
 
                 // Sorting puts the most specific flavors first; because earlier flavors win in
                 // Merge, their scalar values take precedence over less specific ones.
-                avariableFlavors.Sort(SortFlavor);
+                availableFlavors.Sort(SortFlavor);
             }
             else
             {
-                avariableFlavors = new List<Flavor>();
+                availableFlavors = new List<Flavor>();
             }
 
             if (defaultFlavor != null)
             {
                 // The default flavor goes last, so it only supplies keys that no matching flavor
                 // has set.
-                avariableFlavors.Add(defaultFlavor);
+                availableFlavors.Add(defaultFlavor);
             }
 
-            return new FlavorReader(avariableFlavors.ToArray(), variantNames);
+            return new FlavorReader(availableFlavors.ToArray(), variantNames);
         }
 
         public static T Get<T>(this Dictionary<object, object> dict, string key)

@@ -99,7 +99,7 @@ namespace XAds.Admob
         /// </summary>
         public static Platform platform => Application.platform == RuntimePlatform.IPhonePlayer ? Platform.iOS : Platform.Android;
         public const string TEST_REWARDED_AD_UNIT_ID = "ca-app-pub-3940256099942544/5224354917";
-        public const string TEST_BANNER_AD_UNIT_AD = "ca-app-pub-3940256099942544/6300978111";
+        public const string TEST_BANNER_AD_UNIT_ID = "ca-app-pub-3940256099942544/6300978111";
 
         [SerializeField]
         bool _enableTestDevices = true;
@@ -165,14 +165,14 @@ namespace XAds.Admob
         /// </summary>
         public string GetBannerAdUnitId(string placementId)
         {
-            foreach (var rewardedAd in _bannerAds)
+            foreach (var bannerAd in _bannerAds)
             {
-                if (rewardedAd.placementId == placementId)
+                if (bannerAd.placementId == placementId)
                 {
-                    var setting = rewardedAd.currentPlatformSetting;
+                    var setting = bannerAd.currentPlatformSetting;
                     if (setting != null)
                     {
-                        if (testBannerAds) return TEST_BANNER_AD_UNIT_AD;
+                        if (testBannerAds) return TEST_BANNER_AD_UNIT_ID;
                         return setting.adUnitId;
                     }
                 }

@@ -23,13 +23,13 @@ namespace Unity.XAssets
         {
             MemoryStream ms = new MemoryStream(binary);
             int length = ms.ReadByte();
-            byte[] arry = new byte[length];
-            ms.Read(arry, 0, length);
-            var serizlizerName = Encoding.UTF8.GetString(arry);
+            byte[] nameBytes = new byte[length];
+            ms.Read(nameBytes, 0, length);
+            var serializerName = Encoding.UTF8.GetString(nameBytes);
             byte[] rests = new byte[ms.Length - ms.Position];
             ms.Read(rests, 0, rests.Length);
 
-            return _deserializers[serizlizerName].Deserialize(rests);
+            return _deserializers[serializerName].Deserialize(rests);
         }
     }
 }

@@ -164,20 +164,20 @@ namespace XPathfinding
             _closeMap.Add(node.position, node);
         }
 
-        public bool FindPath(int fromPositoinID, int toPositionID, List<int> outPath)
+        public bool FindPath(int fromPositionID, int toPositionID, List<int> outPath)
         {
 
             outPath.Clear();
 
             // When start equals target, this returns true with an empty path and allocates no
             // nodes.
-            if (fromPositoinID == toPositionID)
+            if (fromPositionID == toPositionID)
             {
                 // 起点就是终点
                 return true;
             }
 
-            var startNode = RequestNode(fromPositoinID, null, toPositionID);
+            var startNode = RequestNode(fromPositionID, null, toPositionID);
             AddNodeToOpenList(startNode);
 
             // The loop runs until the open list is exhausted, not until the target is popped. The

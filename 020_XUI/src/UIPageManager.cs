@@ -39,7 +39,7 @@ namespace XUI {
             if (_pageLoadingActions.ContainsKey (pageName)) {
                 return _pageLoadingActions [pageName];
             }
-            Promise ac = _loader.LoadAsync(pageName)
+            Promise loading = _loader.LoadAsync(pageName)
                 .Then(delegate(object value) {
                     // The entry is removed on both success and failure so a later call can retry.
                     _pageLoadingActions.Remove(pageName);
@@ -56,8 +56,8 @@ namespace XUI {
                     _pageLoadingActions.Remove(pageName);
                     return Promise.Reject(err);
                 });
-            _pageLoadingActions.Add(pageName, ac);
-            return ac;
+            _pageLoadingActions.Add(pageName, loading);
+            return loading;
         }
 
         /// <summary>

@@ -30,7 +30,7 @@ namespace XUI
         /// Cached static delegate so each dispatch reuses one instance instead of creating a
         /// closure per event.
         /// </summary>
-        private readonly static EventDispatcher.ExecuteFunction<ISceneTransactionHandler> sceneTranscationHandler = (handler, param) => { handler.OnPageTransaction((SceneTransactionEventArgs)param); };
+        private readonly static EventDispatcher.ExecuteFunction<ISceneTransactionHandler> sceneTransactionHandler = (handler, param) => { handler.OnPageTransaction((SceneTransactionEventArgs)param); };
 
         public static UnityAction<SceneTransactionEventArgs> onScenePageTransition;
         public static UnityAction<UIScene> onScenePagesRecover;
@@ -79,7 +79,7 @@ namespace XUI
             if (onScenePageTransition != null)
                 onScenePageTransition(args);
 
-            EventDispatcher.Execute<ISceneTransactionHandler>(gameObject, args, sceneTranscationHandler);
+            EventDispatcher.Execute<ISceneTransactionHandler>(gameObject, args, sceneTransactionHandler);
             return args;
         }
 
@@ -805,13 +805,13 @@ namespace XUI
                 if (currentPageName == null)
                     return null;
 
-                var pageName = GetPage(currentPageName);
-                if (pageName == null)
+                var page = GetPage(currentPageName);
+                if (page == null)
                 {
                     logger.ErrorFormat("Can not find child transform in scene {0} named {1}", name, currentPageName);
                     return null;
                 }
-                return pageName;
+                return page;
             }
         }
 
