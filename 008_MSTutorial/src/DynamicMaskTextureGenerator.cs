@@ -149,8 +149,8 @@ namespace MS.Tutorial {
 
          if (_mask) {
             var scrAspect = Screen.width * 1.0f / Screen.height;
-            var x = Mathf.Max(_referenceResolution.x, (float)_referenceResolution.y * scrAspect);
-            var y = Mathf.Max((float)_referenceResolution.x / scrAspect, _referenceResolution.y);
+            var x = Mathf.Max(_referenceResolution.x, _referenceResolution.y * scrAspect);
+            var y = Mathf.Max(_referenceResolution.x / scrAspect, _referenceResolution.y);
             _mask.transform.localScale = new Vector3(x,y,1);
          }
       }

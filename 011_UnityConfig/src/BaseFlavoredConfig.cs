@@ -100,7 +100,7 @@ namespace UnityConfig
         public T Get<T>(string key)
         {
             var flavor = _mergedFlavor;
-            System.Object value = typeof(Flavor).GetProperty(key).GetValue(flavor, null); ;
+            System.Object value = typeof(Flavor).GetProperty(key).GetValue(flavor, null);
             if (value != null)
             {
                 // Only string results get placeholder expansion; other types are cast directly.
@@ -182,7 +182,7 @@ namespace UnityConfig
             var match = regex.Match(input);
             if (match.Success)
             {
-                varName = match.Groups[1].Value.ToString();
+                varName = match.Groups[1].Value;
                 indexes = new List<int>();
                 // Group 3 holds one capture per bracket, in order, so "a[1][2]" gives 1 and 2.
                 foreach (System.Text.RegularExpressions.Capture capture in match.Groups[3].Captures)
@@ -300,10 +300,8 @@ namespace UnityConfig
         /// Each "{path}" in the value is replaced with the string found at that path in the merged
         /// flavor.
         /// </summary>
-        string ReplaceDynamicValue(string rawValue)
+        string ReplaceDynamicValue(string value)
         {
-            var value = (string)Convert.ChangeType(rawValue, typeof(string));
-
             var regex = new System.Text.RegularExpressions.Regex(@"{(.+?)}");
 
             value = regex.Replace(value, match =>

@@ -79,8 +79,6 @@ namespace Unity.PlayerBuilder
 					}
 					_rawJson = resourceConfig.text;
 
-					JsonMapper.ToObject<PlayerBuildConfigInternal>(_rawJson);
-
 					_instance = new PlayerBuildConfig(_rawJson);
 				}
 

@@ -22,12 +22,10 @@ namespace XAds.Admob
             if (_banners.ContainsKey(placementId))
                 return _banners[placementId];
 
-            BannerView banner = null;
-            var size = AdSize.Banner;
             var adUnitId = AdmobSetting.Instance.GetBannerAdUnitId(placementId);
             // Every banner uses the standard size and sits at the bottom. A null unit ID from the
             // settings is passed through as it is.
-            banner = new BannerView(adUnitId, size, AdPosition.Bottom);
+            var banner = new BannerView(adUnitId, AdSize.Banner, AdPosition.Bottom);
             _banners.Add(placementId, banner);
             _view2placementId.Add(banner, placementId);
             banner.OnAdLoaded += OnAdLoaded;

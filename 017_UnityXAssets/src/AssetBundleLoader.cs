@@ -510,12 +510,11 @@ namespace Unity.XAssets
         {
             string bundleName = _bundleName;
             AssetBundle loadedBundle = null;
-            var finalOnProgress = onProgress;
-            System.Action<float> myOnProgress = (pgs) =>
+            System.Action<float> reportProgress = (pgs) =>
             {
-                if (finalOnProgress != null)
+                if (onProgress != null)
                 {
-                    finalOnProgress(pgs);
+                    onProgress(pgs);
                 }
             };
             string[] urls = _urls;
@@ -554,7 +553,7 @@ namespace Unity.XAssets
                     }
                     while (requestObject.isDone == false)
                     {
-                        myOnProgress(requestObject.progress);
+                        reportProgress(requestObject.progress);
                         yield return null;
                     }
 

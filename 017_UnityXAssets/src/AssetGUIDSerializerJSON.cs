@@ -13,12 +13,9 @@ namespace Unity.XAssets
         /// </summary>
         public byte[] Serialize(AssetGUIDCache cache)
         {
-            var assetbundleName = cache.assetbundleName;
-            var dict = cache.dict;
             JsonData root = new JsonData();
-            root["assetbundleName"] = assetbundleName;
+            root["assetbundleName"] = cache.assetbundleName;
             JsonData guids = new JsonData();
-            var iter = cache.Enumerator;
             foreach (var kv in cache.dict)
             {
                 guids[kv.Key] = kv.Value;

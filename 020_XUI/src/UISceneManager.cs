@@ -160,9 +160,7 @@ namespace XUI
                 return c1Camera.depth.CompareTo(c2Camera.depth);
             }
 
-            var r = c1.sortingOrder - c2.sortingOrder;
-
-            return r;
+            return c1.sortingOrder - c2.sortingOrder;
         }
     }
 }
