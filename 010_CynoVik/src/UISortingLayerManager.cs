@@ -18,8 +18,8 @@ namespace CynoVik
 
         public static void Register(Canvas canvas, ICanvasSortingCallback callback)
         {
-            // Removing any earlier entry first keeps the Add at 156 from throwing on a duplicate
-            // key.
+            // Removing any earlier entry first keeps _callbackToCanvas.Add below from throwing on a
+            // duplicate key.
             Unregister(callback);
             if (canvas == null)
             {
