@@ -10,7 +10,6 @@ namespace UnityEngine
         public static float Abs(float f) { return Math.Abs(f); }
         public static int Min(int a, int b) { return Math.Min(a, b); }
         public static float Max(float a, float b) { return Math.Max(a, b); }
-        public static float Sign(float f) { return f >= 0 ? 1 : -1; }
 
         public static float Lerp(float a, float b, float t)
         {
